@@ -1,0 +1,395 @@
+using System;
+using System.IO;
+using System.Text;
+using System.Net.Sockets;
+using EnterpriseDT.Net.Ftp;
+using System.Collections;
+
+namespace Welsano.Xiso
+{
+	internal class XisoExtractClass
+	{
+		private const string HEADERDATA = "MICROSOFT*XBOX*MEDIA";
+		private const int HEADERSIZE = 0x14;
+		private const int HEADEROFF = 0x10000;
+
+		private const int BUFFERSIZE = 256 * 1024;
+				
+		public int Nbfiles = 0;
+		public int Nbdir = 0;
+		
+		public string xisofilename = null;
+		public bool docontinue = true;
+		
+		private FTPClient ftp = null;
+		private TcpClient client = null;
+		private NetworkStream stream = null;
+		
+		public string currentfile = null;
+		public double currentsize = 0;
+		public double sendfile = 0;
+		public double sendsize = 0;
+		public double totsendsize = 0;
+		public double sendsizefile = 0;
+		
+		public bool hdd = false;
+		
+		private System.IO.FileStream xisofs;
+		private System.IO.StreamReader xisoReader;
+		
+		ArrayList FileDirlist = new ArrayList();
+		
+		public struct dirent {
+			public  long ltable;
+			public long rtable;
+			public  long sector;
+			public  long size;
+			public  int  attribs;
+			public  int  fnamelen;
+			public  string fname;
+		}
+		
+		public void extractiso(string xisofile, string xboxdir, string gamedir, string IP, int port, string user, string pass,string dir)
+		{
+			xisofilename = xisofile;
+			xisofs = new FileStream(xisofile, FileMode.Open, FileAccess.Read);
+			
+  			xisoReader = new StreamReader(xisofs);
+  			
+  			sendsize = 0;
+  			sendfile = 0;
+  			sendsizefile = 0;
+			
+			if(hdd) {	
+				Directory.SetCurrentDirectory(xboxdir);
+				Directory.CreateDirectory(gamedir);
+				Directory.SetCurrentDirectory(gamedir);
+			}
+			
+			// check if the file is a xbox filesystem 
+  			xisoReader.BaseStream.Seek(HEADEROFF, SeekOrigin.Begin);
+  			byte[] buffer = new byte[HEADERSIZE];  			
+  			int bytesRead = xisoReader.BaseStream.Read(buffer, 0, buffer.Length);
+  			if(bytesRead > 0) {
+  				string headerdata = System.Text.Encoding.ASCII.GetString(buffer, 0, HEADERSIZE);
+	  			buffer = null;
+		  		if (!(headerdata.Equals(HEADERDATA))) {
+		  			System.Console.WriteLine("Error file doesnt appear to be a xbox iso image");
+		  			xisoReader.Close();
+		  			return;
+		  		}
+				byte[] tmpsector = new byte[4];
+				bytesRead = xisoReader.BaseStream.Read(tmpsector, 0, 4);  			
+				long rootsector = (((int)tmpsector[3]) << 24) + (((int)tmpsector[2]) << 16) + (((int)tmpsector[1]) << 8) + ((int)tmpsector[0]);
+		
+				tmpsector = new byte[4];
+				bytesRead = xisoReader.BaseStream.Read(tmpsector, 0, 4);
+				xisoReader.BaseStream.Seek(8, SeekOrigin.Current);
+	
+	  			xisoReader.BaseStream.Seek(1992, SeekOrigin.Current);
+   				buffer = new byte[HEADERSIZE];  			
+  				bytesRead = xisoReader.BaseStream.Read(buffer, 0, buffer.Length);
+   				headerdata = System.Text.Encoding.ASCII.GetString(buffer, 0, buffer.Length);
+		  		if (!(headerdata.Equals(HEADERDATA))) {
+		  			System.Console.WriteLine("Error possible corruption?");
+		  			xisoReader.Close();
+     				return;
+  				}            
+   				buffer = null;
+   				headerdata = null;
+   
+  				if(hdd) { 
+					handlinghdd(rootsector*0x800, (int) rootsector);
+					System.IO.Directory.SetCurrentDirectory("..");
+  				} else {
+  					FileDirlist.Add("D," + xboxdir + gamedir);
+					handlingftplist(rootsector*0x800, (int) rootsector, xboxdir+gamedir, xboxdir+gamedir);
+  				}
+				
+				if(!hdd) {
+					try {
+						ftp = new FTPClient(IP, port);
+						ftp.Login(user, pass);
+						ftp.System();       // Before uploading first get the remote system type
+						ftp.TransferType = FTPTransferType.BINARY;  // Set binary transfer
+						ftp.ConnectMode = FTPConnectMode.ACTIVE;
+				
+						ftp.Site("FREEROOTSPACEDISABLE");
+						ftp.Site("BOOST SUPPORTED");
+						ftp.Site("BOOST START UPLOAD "+FileDirlist.Count);
+   
+      					int data_port = ftp.FileList(FileDirlist);
+				
+						client = new TcpClient(IP, data_port);
+		  				stream = client.GetStream();
+				
+						handlingftpdata(rootsector*0x800, (int) rootsector);
+				
+						byte[] command = new byte[256];
+						command = System.Text.Encoding.ASCII.GetBytes("QUIT");
+						stream.Write(command, 0, command.Length);
+						client.Close();
+						ftp.QuitXbox();
+						command = null;
+						ftp = null;
+						client = null;
+						stream = null;
+					} catch (System.ArgumentNullException e) {
+						System.Console.WriteLine("ArgumentNullException: {0}", e);
+					} catch (System.Net.Sockets.SocketException e) {
+						System.Console.WriteLine("SocketException: {0}", e);
+					}
+				}
+			}
+			long isosize = xisofs.Length;
+			xisoReader.Close();
+			xisofs.Close();
+			xisoReader = null;
+			xisofs = null;
+			GC.Collect();
+		}
+		
+		private void handlinghdd(long offset, long dtable ) {
+			
+    		if(!docontinue) {
+    			System.Console.WriteLine("Cancel");
+    			return;
+    		}
+    
+    		dirent cur = new dirent();
+
+  			xisoReader.BaseStream.Seek(offset, SeekOrigin.Begin);
+
+   			byte[] childtableoffset = new byte[2];
+			
+   			xisoReader.BaseStream.Read(childtableoffset, 0, childtableoffset.Length);
+   			cur.ltable = ((((int)childtableoffset[1]) << 8) + ((int)childtableoffset[0]));
+  			xisoReader.BaseStream.Read(childtableoffset, 0, childtableoffset.Length);
+   			cur.rtable = ((((int)childtableoffset[1]) << 8) + ((int)childtableoffset[0]));
+        
+   			byte[] tmpdata = new byte[4];
+   			xisoReader.BaseStream.Read(tmpdata, 0, 4);
+   			cur.sector = (((int)tmpdata[3]) << 24) + (((int)tmpdata[2]) << 16) + (((int)tmpdata[1]) << 8) + ((int)tmpdata[0]);
+   			xisoReader.BaseStream.Read(tmpdata, 0, 4);
+   			cur.size = (((int)tmpdata[3]) << 24) + (((int)tmpdata[2]) << 16) + (((int)tmpdata[1]) << 8) + ((int)tmpdata[0]);
+
+  			tmpdata = new byte[1];
+  			xisoReader.BaseStream.Read(tmpdata, 0, tmpdata.Length);
+  			cur.attribs = ((int)tmpdata[0]);
+   			xisoReader.BaseStream.Read(tmpdata, 0, tmpdata.Length);
+  			cur.fnamelen = ((int)tmpdata[0]);
+   			tmpdata = new byte[cur.fnamelen];
+   			xisoReader.BaseStream.Read(tmpdata, 0, tmpdata.Length);
+		  	cur.fname =  System.Text.Encoding.ASCII.GetString(tmpdata, 0, cur.fnamelen);
+  			tmpdata=null;
+
+  			if(cur.fname != null && cur.attribs == 0x10) {
+			  		Directory.CreateDirectory(cur.fname);
+			  		Directory.SetCurrentDirectory(cur.fname);
+    					Nbdir += 1;
+    				handlinghdd(cur.sector * 0x800, (int) cur.sector);
+    				Directory.SetCurrentDirectory("..");
+   			} else {
+		  			currentfile = cur.fname + " [" + (cur.size/1024) + " KB]";
+		  				totsendsize = (int) cur.size;
+		  			  	sendsize = 0;
+		  			
+		  				extracthdd(cur);
+	  					sendfile = sendfile+1; 
+						sendsizefile = (sendsizefile + cur.size);
+			}
+			
+  			if(cur.rtable != 0x0)
+  			{
+      			handlinghdd(dtable*0x800 + ((cur.rtable)*4), dtable);
+  			}
+
+  			if(cur.ltable != 0x0)
+  			{
+      			handlinghdd(dtable*0x800 + (cur.ltable)*4, dtable);
+  			}
+		}
+		
+		private bool extracthdd(dirent cur)
+		{
+			xisoReader.BaseStream.Seek(cur.sector*0x800, SeekOrigin.Begin);
+  
+        	FileStream output = null;
+  			output = new FileStream(cur.fname, FileMode.Create);
+ 
+  			BinaryWriter writer = new BinaryWriter(output);
+    			int read = 4*1024;
+   			byte[] blok = new byte[read];
+
+  			long left = cur.size;
+  			sendsize = 0;
+  			try {
+	  			while (left > 0) {
+	   				if (left > read) {
+	    					left -= read;
+	    					sendsize = sendsize+read;
+		    			xisoReader.BaseStream.Read(blok, 0, blok.Length);
+						writer.Write(blok);
+	   				} else {
+	   					xisoReader.BaseStream.Read(blok, 0, (int) left);
+	   					writer.Write(blok, 0, (int) left);
+	    					left -= left;
+	   					sendsize = sendsize + left; 
+	   				}
+	  			}
+			} finally {
+				writer.Close();
+  				blok = null;
+			}
+  			try {
+				output.Close();
+			} catch (System.IO.IOException) {
+			}
+			return true;
+		}
+		
+/* --- End HDD --- !*/
+
+		private void handlingftplist(long offset, long dtable, string fullpath,string oldpath) {
+    		dirent cur = new dirent();
+    		string FtpFile = null;
+
+  			xisoReader.BaseStream.Seek(offset, SeekOrigin.Begin);
+
+   			byte[] childtableoffset = new byte[2];
+			
+   			xisoReader.BaseStream.Read(childtableoffset, 0, childtableoffset.Length);
+   			cur.ltable = ((((int)childtableoffset[1]) << 8) + ((int)childtableoffset[0]));
+  			xisoReader.BaseStream.Read(childtableoffset, 0, childtableoffset.Length);
+  			cur.rtable = ((((int)childtableoffset[1]) << 8) + ((int)childtableoffset[0]));
+        
+   			byte[] tmpdata = new byte[4];
+   			xisoReader.BaseStream.Read(tmpdata, 0, 4);
+   			cur.sector = (((int)tmpdata[3]) << 24) + (((int)tmpdata[2]) << 16) + (((int)tmpdata[1]) << 8) + ((int)tmpdata[0]);
+   			xisoReader.BaseStream.Read(tmpdata, 0, 4);
+   			cur.size = (((int)tmpdata[3]) << 24) + (((int)tmpdata[2]) << 16) + (((int)tmpdata[1]) << 8) + ((int)tmpdata[0]);
+
+			tmpdata = new byte[1];
+  			xisoReader.BaseStream.Read(tmpdata, 0, tmpdata.Length);
+  			cur.attribs = ((int)tmpdata[0]);
+
+			xisoReader.BaseStream.Read(tmpdata, 0, tmpdata.Length);
+  			cur.fnamelen = ((int)tmpdata[0]);
+  			
+   			tmpdata = new byte[cur.fnamelen];
+   			xisoReader.BaseStream.Read(tmpdata, 0, tmpdata.Length);
+		  	cur.fname =  System.Text.Encoding.ASCII.GetString(tmpdata, 0, cur.fnamelen);
+
+  			tmpdata=null;
+
+  			if(cur.fname != null && cur.attribs == 0x10) {
+  				oldpath = fullpath;
+  				fullpath = fullpath + '\\' + cur.fname;
+  				FtpFile = "D," + fullpath;
+  				FileDirlist.Add(FtpFile);
+    			handlingftplist(cur.sector * 0x800, (int) cur.sector,fullpath,oldpath);
+				fullpath = oldpath;
+				FtpFile = "D," + fullpath;
+				FileDirlist.Add(FtpFile);
+ 			} else {
+ 				FtpFile = "F," + cur.fname + "," + cur.size;
+ 				FileDirlist.Add(FtpFile); 				
+			}
+			
+  			if(cur.rtable != 0x0)
+  			{
+      			handlingftplist(dtable*0x800 + ((cur.rtable)*4), dtable, fullpath, oldpath);
+  			}
+
+  			if(cur.ltable != 0x0)
+  			{
+      			handlingftplist(dtable*0x800 + (cur.ltable)*4, dtable, fullpath, oldpath);
+  			}
+
+  			FtpFile = null;
+		}
+
+
+
+		private void handlingftpdata(long offset, long dtable ) {
+    		dirent cur = new dirent();
+
+  			xisoReader.BaseStream.Seek(offset, SeekOrigin.Begin);
+ 
+  			byte[] childtableoffset = new byte[2];
+  			
+   			xisoReader.BaseStream.Read(childtableoffset, 0, childtableoffset.Length);
+  			cur.ltable = ((((int)childtableoffset[1]) << 8) + ((int)childtableoffset[0]));
+   			xisoReader.BaseStream.Read(childtableoffset, 0, childtableoffset.Length);
+   			cur.rtable = ((((int)childtableoffset[1]) << 8) + ((int)childtableoffset[0]));
+        
+   			byte[] tmpdata = new byte[4];
+   			xisoReader.BaseStream.Read(tmpdata, 0, 4);
+   			cur.sector = (((int)tmpdata[3]) << 24) + (((int)tmpdata[2]) << 16) + (((int)tmpdata[1]) << 8) + ((int)tmpdata[0]);
+   			xisoReader.BaseStream.Read(tmpdata, 0, 4);
+   			cur.size = (((int)tmpdata[3]) << 24) + (((int)tmpdata[2]) << 16) + (((int)tmpdata[1]) << 8) + ((int)tmpdata[0]);
+
+  			tmpdata = new byte[1];
+  			xisoReader.BaseStream.Read(tmpdata, 0, tmpdata.Length);
+  			cur.attribs = ((int)tmpdata[0]);
+
+   			xisoReader.BaseStream.Read(tmpdata, 0, tmpdata.Length);
+  			cur.fnamelen = ((int)tmpdata[0]);
+
+   			tmpdata = new byte[cur.fnamelen];
+   			xisoReader.BaseStream.Read(tmpdata, 0, tmpdata.Length);
+		  	cur.fname =  System.Text.Encoding.ASCII.GetString(tmpdata, 0, cur.fnamelen);
+
+  			tmpdata=null;
+
+  			if(cur.fname != null && cur.attribs == 0x10) {
+    				handlingftpdata(cur.sector * 0x800, (int) cur.sector);
+ 			} else {
+		  			currentfile = cur.fname + " [" + (cur.size/1024) + " KB]";
+		  				totsendsize = (int) cur.size;
+		  			  	sendsize = 0;
+		  			
+		  				extractftpdata(cur);
+	  					sendfile = sendfile+1; 
+						sendsizefile = (sendsizefile + cur.size);
+				}
+  			if(cur.rtable != 0x0)
+  			{
+      			handlingftpdata(dtable*0x800 + ((cur.rtable)*4), dtable);
+  			}
+
+  			if(cur.ltable != 0x0)
+  			{
+      			handlingftpdata(dtable*0x800 + (cur.ltable)*4, dtable);
+  			}
+		}
+		
+		private bool extractftpdata(dirent cur)
+		{
+			xisoReader.BaseStream.Seek(cur.sector*0x800, SeekOrigin.Begin);
+
+			int read = 4*1024;
+			byte[] blok = new byte[read];
+			
+			long left = cur.size;
+			while (left > 0) {
+				if (left > read) {
+					left -= read;
+					sendsize = sendsize+read;
+					xisoReader.BaseStream.Read(blok, 0, blok.Length);
+					stream.Write(blok, 0, blok.Length);
+				} else {
+   					xisoReader.BaseStream.Read(blok, 0, (int) left);
+   					stream.Write(blok, 0, (int) left);
+   					left -= left;
+   					sendsize = sendsize + left; 
+  				}
+  			}
+  			sendsize = left;
+  			blok = null;
+			return true;
+		}
+		
+/* --- End FTP --- !*/
+	}
+}

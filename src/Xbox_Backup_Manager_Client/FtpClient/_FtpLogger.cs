@@ -1,0 +1,49 @@
+using System;
+using System.IO;
+using System.Text;
+
+namespace Welsano.Core {
+	public class FtpLogger {
+		private MemoryStream memStream;
+		public StreamReader logReader;
+		public StreamWriter logWriter;
+
+			public FtpLogger() {
+			
+			}
+
+			public void Init() {
+				memStream = new MemoryStream();
+				logWriter = new StreamWriter(memStream);
+				logReader = new StreamReader(memStream);
+			}
+			
+			public string logIt() {
+				string ret = FromASCIIByteArray(memStream.ToArray());
+				return ret;
+			}
+
+			public string FromASCIIByteArray(Byte[] characters) {
+			    ASCIIEncoding encoding = new ASCIIEncoding();
+			    String constructedString = encoding.GetString(characters);
+			    return (constructedString);
+			} 
+	
+			public void Close() {
+			  logReader.Close();
+				logWriter.Flush();
+				logWriter.Close();
+				memStream.Close();
+			}
+			
+			public void Flush() {
+				logWriter.Flush();
+				memStream.Flush();
+			
+			}
+
+
+	}	
+
+
+}

@@ -1,0 +1,14 @@
+using System.Runtime.InteropServices;
+namespace FreeImageAPI 
+{
+	public class FreeImage {
+		[DllImport("FreeImage.dll", CharSet = CharSet.Ansi)]
+        public static extern int FreeImage_Load(FIF format, string filename, int flags);
+
+        [DllImport("FreeImage.dll", CharSet = CharSet.Ansi)]
+        public static extern void FreeImage_Unload(int handle);
+        
+        [DllImport("FreeImage.dll", CharSet = CharSet.Ansi)]
+        public static extern bool FreeImage_Save(FIF format, int handle, string filename, int flags);
+	}
+}

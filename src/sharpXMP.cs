@@ -1,0 +1,12 @@
+using System.IO.Ports;
+using System.Net.Sockets;
+
+class MainClass
+{
+		public static void Main (string[] args)
+		{
+			Gtk.Application.Init ();
+			new GUI.MyWindow ();
+			Gtk.Application.Run ();
+		}
+}
