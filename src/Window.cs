@@ -7,6 +7,7 @@ using Gdk;
 using EnterpriseDT.Net.Ftp;
 using ICSharpCode.SharpZipLib.Zip;
 using Image = Gtk.Image;
+using Char = System.Char;
 
 namespace GUI
 {
@@ -1292,8 +1293,8 @@ namespace GUI
                 			string fileName = null;
 					try
 					{
-                				directoryName = Path.GetDirectoryName(entry.Name);
-                				fileName = Path.GetFileName(entry.Name);
+                				directoryName = System.IO.Path.GetDirectoryName(entry.Name);
+                				fileName = System.IO.Path.GetFileName(entry.Name);
 					}
 					catch (Exception e)
 					{

@@ -60,9 +60,11 @@ public class DeleteDialog
 
 	
 	private void Connect_Action (object o, EventArgs args) {
+		dialog.Respond (ResponseType.Ok);
 		dialog.Hide ();
 	}
 	private void Dialog_Cancel (object o, EventArgs args) {
+		dialog.Respond (ResponseType.Cancel);
 		dialog.Hide ();
 	}
 	
@@ -75,8 +77,8 @@ public class DeleteDialog
 			return 0;
 		}
 	}
-	public void Run() {
-		dialog.Run ();
+	public int Run() {
+		return dialog.Run ();
 	}
 	public void Close() {
 		dialog.Destroy ();

@@ -28,7 +28,7 @@ namespace Welsano.Gui {
         public bool IsCancel = false;
         private ListStore GameList = null;
         
-        private XisoExtractClass2 iso = null;
+        private XisoExtractClass iso = null;
         private Config config = null;
 
         public ProgressDialog(Config config) {
@@ -169,14 +169,14 @@ namespace Welsano.Gui {
             DtStartNow = DateTime.Now;
             dialog.ShowAll ();
             
-            iso = new XisoExtractClass2();
+            iso = new XisoExtractClass();
             iso.EventUpdated += new EventHandler(EventXisoThread);
             xisostruct = new Xiso();
             batchstruct = new Batch();
             
         }
 
-    private void EventXisoThread(Object sender, EventArgs args){
+    private void EventXisoThread(object sender, EventArgs args){
         main_notify.WakeupMain();                 
     }
     
@@ -322,7 +322,7 @@ namespace Welsano.Gui {
             config = null;
             iso = null;
             GameList = null;
-            GC.Collect();
+            System.GC.Collect();
 	   } catch (Exception e) {
             Console.WriteLine ("Exception (In ProgressDialog::Close):\n" + e.Message);
             dialog.Hide ();

@@ -1,6 +1,11 @@
 using System.Runtime.InteropServices;
 namespace FreeImageAPI 
 {
+	public enum FIF {
+		FIF_BMP = 0,
+		FIF_DDS = 24
+	}
+
 	public class FreeImage {
 		[DllImport("FreeImage.dll", CharSet = CharSet.Ansi)]
         public static extern int FreeImage_Load(FIF format, string filename, int flags);

@@ -31,8 +31,13 @@ namespace Welsano.Xiso
 		public double sendsize = 0;
 		public double totsendsize = 0;
 		public double sendsizefile = 0;
+		public double Batchsendsizefile = 0;
 		
 		public bool hdd = false;
+		public bool actionftp = false;
+		public bool xisocompat = false;
+		
+		public event EventHandler EventUpdated;
 		
 		private System.IO.FileStream xisofs;
 		private System.IO.StreamReader xisoReader;
@@ -47,6 +52,17 @@ namespace Welsano.Xiso
 			public  int  attribs;
 			public  int  fnamelen;
 			public  string fname;
+		}
+		
+		public void DoBackgroundWork(string xisofile, string xboxdir, string gamedir, string IP, int port, string user, string pass, string dir)
+		{
+			actionftp = false;
+			extractiso(xisofile, xboxdir, gamedir, IP, port, user, pass, dir);
+		}
+		
+		private void Updated()
+		{
+			if (EventUpdated != null) EventUpdated(this, EventArgs.Empty);
 		}
 		
 		public void extractiso(string xisofile, string xboxdir, string gamedir, string IP, int port, string user, string pass,string dir)
@@ -116,7 +132,7 @@ namespace Welsano.Xiso
 				
 						ftp.Site("FREEROOTSPACEDISABLE");
 						ftp.Site("BOOST SUPPORTED");
-						ftp.Site("BOOST START UPLOAD "+FileDirlist.Count);
+						actionftp = ftp.Site("BOOST START UPLOAD "+FileDirlist.Count);
    
       					int data_port = ftp.FileList(FileDirlist);
 				
@@ -197,6 +213,8 @@ namespace Welsano.Xiso
 		  				extracthdd(cur);
 	  					sendfile = sendfile+1; 
 						sendsizefile = (sendsizefile + cur.size);
+						Batchsendsizefile = (Batchsendsizefile + cur.size);
+						Updated();
 			}
 			
   			if(cur.rtable != 0x0)
@@ -230,11 +248,12 @@ namespace Welsano.Xiso
 	    					sendsize = sendsize+read;
 		    			xisoReader.BaseStream.Read(blok, 0, blok.Length);
 						writer.Write(blok);
+						Updated();
 	   				} else {
 	   					xisoReader.BaseStream.Read(blok, 0, (int) left);
 	   					writer.Write(blok, 0, (int) left);
-	    					left -= left;
 	   					sendsize = sendsize + left; 
+	    					left -= left;
 	   				}
 	  			}
 			} finally {
@@ -352,6 +371,8 @@ namespace Welsano.Xiso
 		  				extractftpdata(cur);
 	  					sendfile = sendfile+1; 
 						sendsizefile = (sendsizefile + cur.size);
+						Batchsendsizefile = (Batchsendsizefile + cur.size);
+						Updated();
 				}
   			if(cur.rtable != 0x0)
   			{
@@ -378,11 +399,12 @@ namespace Welsano.Xiso
 					sendsize = sendsize+read;
 					xisoReader.BaseStream.Read(blok, 0, blok.Length);
 					stream.Write(blok, 0, blok.Length);
+					Updated();
 				} else {
    					xisoReader.BaseStream.Read(blok, 0, (int) left);
    					stream.Write(blok, 0, (int) left);
-   					left -= left;
    					sendsize = sendsize + left; 
+   					left -= left;
   				}
   			}
   			sendsize = left;

@@ -32,6 +32,9 @@ public class CheckEnvOs {
 	  } else if(Environment.OSVersion.Version.ToString().StartsWith("8.")) { 
 	    Console.WriteLine("Running Mac OS X");
 		workingdir= Environment.GetEnvironmentVariable("HOME")+"/xbgmsharp";
+	  } else {
+	    Console.WriteLine("Running Linux kernel " + Environment.OSVersion.Version.ToString());
+		workingdir= Environment.GetEnvironmentVariable("HOME")+"/.xbgmsharp";
 	  }
 	}
 	  if (!Directory.Exists(workingdir)) Directory.CreateDirectory(workingdir);
