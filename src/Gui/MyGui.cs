@@ -10,6 +10,7 @@ using Glade;
 using GLib;
 using Welsano.Core;
 using Welsano.Xiso;
+using Parser = Welsano.Core.Parser;
 
 namespace Welsano.Gui
 {
@@ -793,7 +794,7 @@ namespace Welsano.Gui
                 MyChooserDialog savechooser = new MyChooserDialog((Gtk.Window)window1.Toplevel);
                 ResponseType response = savechooser.SaveAsDialog("Export Game List to Html.",true);    // Call the save dialog
                 savechooser.Hide();
-                if ((response == ResponseType.Accept) && (savechooser.FileName.Length != 0))
+                if ((response == ResponseType.Ok) && (savechooser.FileName.Length != 0))
                 {
                     System.Console.WriteLine(savechooser.FileName);                 
                     ExportGladeDialog exportdialog = new ExportGladeDialog((Gtk.Window)window1.Toplevel);
@@ -823,7 +824,7 @@ namespace Welsano.Gui
                 MyChooserDialog filechooser = new MyChooserDialog((Gtk.Window)window1.Toplevel);
                 ResponseType response = filechooser.OpenFileDialog("Choose a ISO file.");
                 System.Console.WriteLine("FileChooserDialog filename = '{0}'", filechooser.FileName);
-                if ((response == ResponseType.Accept) && (filechooser.FileName.Length != 0))
+                if ((response == ResponseType.Ok) && (filechooser.FileName.Length != 0))
                 {
 
                     iso.xisofilename = filechooser.FileName;
@@ -990,7 +991,7 @@ namespace Welsano.Gui
             ResponseType response = filechooser.OpenFileDialog("Choose a ISO file.");
             System.Console.WriteLine("FileChooserDialog filename = '{0}'", filechooser.FileName);
 
-            if ((response == ResponseType.Accept) && (filechooser.FileName.Length != 0))
+            if ((response == ResponseType.Ok) && (filechooser.FileName.Length != 0))
             {
                 //
                 // Open ISO file
@@ -1743,7 +1744,7 @@ namespace Welsano.Gui
 
         private bool ExtractXiso()
         {
-            ProgressDialogGlade  myprogress = new ProgressDialogGlade (config);
+            ProgressDialog  myprogress = new ProgressDialog (config);
 
             double totalsizeupload=0;
 
@@ -1987,7 +1988,7 @@ namespace Welsano.Gui
             MyChooserDialog savechooser = new MyChooserDialog((Gtk.Window)window1.Toplevel);
             ResponseType response = savechooser.SaveAsDialog("Export Log view to Text.",false);    // Call the save dialog
             savechooser.Hide();
-            if ((response == ResponseType.Accept) && (savechooser.FileName.Length != 0))
+            if ((response == ResponseType.Ok) && (savechooser.FileName.Length != 0))
             {
                 System.Console.WriteLine(savechooser.FileName);
                 StreamWriter sw = null;

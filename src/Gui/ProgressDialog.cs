@@ -229,7 +229,7 @@ namespace Welsano.Gui {
         batchstruct.nbxisoentry=1;
         System.Console.WriteLine ("- xisostruct.totbatchxisofiles"+batchstruct.totbatchxisofiles+"- xisostruct.totbatchxisos"+batchstruct.totbatchxisos+"- nbxisoentry"+batchstruct.nbxisoentry+"-batchstruct.totbatchnbfiles"+batchstruct.totbatchnbfiles);
     }
-	public void UpdateXiso(string xisofile, string xboxdir, string gamedir, double maxfiles, long sizefiles,bool extractto){
+	public void UpdateXiso(string xisofile, string xboxdir, string gamedir, double maxfiles, long sizefiles,bool extractto,bool xisocompat){
         xisostruct.xisofilename = xisofile; 
         xisostruct.totisofile = maxfiles;
         xisostruct.totsizefile = sizefiles;
@@ -239,6 +239,7 @@ namespace Welsano.Gui {
         xisostruct.hdd=extractto;
         
         iso.Nbfiles = (int) maxfiles;
+        iso.xisocompat = xisocompat;
         iso.sendfile = 0;
         iso.totsendsize = 0;
         labelFilename.Text = "Preparing tranfert...";

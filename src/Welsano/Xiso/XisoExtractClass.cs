@@ -198,6 +198,7 @@ namespace Welsano.Xiso
    			xisoReader.BaseStream.Read(tmpdata, 0, tmpdata.Length);
 		  	cur.fname =  System.Text.Encoding.ASCII.GetString(tmpdata, 0, cur.fnamelen);
   			tmpdata=null;
+  			compat(ref cur, dtable);
 
   			if(cur.fname != null && cur.attribs == 0x10) {
 			  		Directory.CreateDirectory(cur.fname);
@@ -267,6 +268,22 @@ namespace Welsano.Xiso
 			return true;
 		}
 		
+		// Fix for buggy XISO's (those created with XISO <=1.0.11), as XisoInfoClass does:
+		// the right subtree entry is not aligned to a multiple of 512
+		private void compat(ref dirent cur, long dtable)
+		{
+			if (!xisocompat || cur.rtable == 0) return;
+			long cpos = xisoReader.BaseStream.Position;
+			byte[] tempor = new byte[6];
+			xisoReader.BaseStream.Read(tempor, 0, tempor.Length);
+			ulong foo = (uint)(tempor[5] << 8) |(uint)(tempor[4] << 0) | (uint)(tempor[3] << 24) |(uint)(tempor[2] << 16) |(uint)(tempor[1] << 8) |(uint)(tempor[0] << 0);
+			if (foo == uint.MaxValue) {
+				double diff = cpos - dtable * 2048;
+				cur.rtable = (int)Math.Ceiling((diff / 4.0) / 512.0) * 512;
+			}
+			xisoReader.BaseStream.Seek(cpos, SeekOrigin.Begin);
+		}
+
 /* --- End HDD --- !*/
 
 		private void handlingftplist(long offset, long dtable, string fullpath,string oldpath) {
@@ -300,6 +317,7 @@ namespace Welsano.Xiso
 		  	cur.fname =  System.Text.Encoding.ASCII.GetString(tmpdata, 0, cur.fnamelen);
 
   			tmpdata=null;
+  			compat(ref cur, dtable);
 
   			if(cur.fname != null && cur.attribs == 0x10) {
   				oldpath = fullpath;
@@ -360,6 +378,7 @@ namespace Welsano.Xiso
 		  	cur.fname =  System.Text.Encoding.ASCII.GetString(tmpdata, 0, cur.fnamelen);
 
   			tmpdata=null;
+  			compat(ref cur, dtable);
 
   			if(cur.fname != null && cur.attribs == 0x10) {
     				handlingftpdata(cur.sector * 0x800, (int) cur.sector);
