@@ -212,7 +212,7 @@ namespace EnterpriseDT.Net.Ftp
 
 		private FtpListItem[] List(string dirname)
 		{
-			try { return ftp.GetListing(dirname.Length == 0 ? null : dirname, FtpListOption.ForceList | FtpListOption.NoPath); }
+			try { return ftp.GetListing(dirname, (dirname.Length == 0) ? FtpListOption.ForceList | FtpListOption.NoPath : FtpListOption.ForceList); }
 			catch (Exception e) { throw new FTPException(Reason(e)); }
 		}
 
