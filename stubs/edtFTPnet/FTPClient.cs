@@ -41,10 +41,11 @@ namespace EnterpriseDT.Net.Ftp
 
 	public class FTPClient
 	{
-		/* Cache of the last titles listing, read back by Parser.TitlesCached */
-		public static string TitlesCache = "titles.txt";
+		/* The titles cache, read back by Parser.TitlesCached */
+		private const string TitlesCache = "titles.txt";
 
 		private FtpClient ftp;
+		private bool titlesCached = false;
 
 		public FTPClient(string remoteHost, int controlPort)
 		{
@@ -155,7 +156,8 @@ namespace EnterpriseDT.Net.Ftp
 			}
 		}
 
-		/* Xbox: one line a title under dir, joined by \n, then | and their count; also written to titles.txt */
+		/* Xbox: one line a title under dir, joined by \n, then | and their count; the titles of
+		   every folder scanned in this session are written to titles.txt */
 		public string GetTitles(string dir)
 		{
 			FtpReply reply = Command("SITE TITLES " + dir);
@@ -167,7 +169,8 @@ namespace EnterpriseDT.Net.Ftp
 					if (title.Length != 0) titles.Add(title);
 				}
 			string[] lines = (string[]) titles.ToArray(typeof(string));
-			StreamWriter cache = new StreamWriter(TitlesCache);
+			StreamWriter cache = new StreamWriter(TitlesCache, titlesCached);
+			titlesCached = true;
 			foreach (string line in lines) cache.WriteLine(line);
 			cache.Close();
 			return String.Join("\n", lines) + "|" + lines.Length;

@@ -190,8 +190,12 @@ namespace Welsano.Tests
 			server = Process.Start(start);
 			string first = server.StandardOutput.ReadLine();
 			Port = Convert.ToInt32(first.Substring(first.LastIndexOf(':') + 1));
-			server.OutputDataReceived += delegate(object o, DataReceivedEventArgs e) { if (e.Data != null) Printed.Add(e.Data); };
-			server.BeginOutputReadLine();
+			System.Threading.Thread reader = new System.Threading.Thread(delegate() {
+				string line;
+				while ((line = server.StandardOutput.ReadLine()) != null) Printed.Add(line);
+			});
+			reader.IsBackground = true;
+			reader.Start();
 		}
 
 		public string File(string xboxpath, byte[] data)

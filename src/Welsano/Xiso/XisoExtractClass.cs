@@ -57,6 +57,7 @@ namespace Welsano.Xiso
 		public void DoBackgroundWork(string xisofile, string xboxdir, string gamedir, string IP, int port, string user, string pass, string dir)
 		{
 			actionftp = false;
+			FileDirlist.Clear();
 			extractiso(xisofile, xboxdir, gamedir, IP, port, user, pass, dir);
 		}
 		
