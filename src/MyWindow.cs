@@ -8,6 +8,7 @@ using System.Collections;
 
 using Welsano.Core;
 using Welsano.Xiso;
+using Parser = Welsano.Core.Parser;
 
 namespace Welsano.Gui
 {
@@ -712,6 +713,7 @@ namespace Welsano.Gui
 
             		ftpToXbox.config = config;
 		}
+        	MyPrefGlade.Close();
         	MyPrefGlade = null;
 	}
 
@@ -909,13 +911,17 @@ namespace Welsano.Gui
 	public void OnToolbarExportClicked(){	
 	   if (CurrentGame.Count != 0) {
 		MyChooserDialog MyCD = new MyChooserDialog(this);	        		
-		ResponseType res = MyCD.SaveAsDialog("Export Game List to Html.");
+		ResponseType res = MyCD.SaveAsDialog("Export Game List to Html.", true);
 		MyCD.Hide();
 	    	if (res == ResponseType.Ok && MyCD.FileName.Length != 0) {
 			Console.WriteLine(MyCD.FileName);
 
-			ExportTo ExportHtml = new ExportTo(popup);
-			ExportHtml.HTML(MyCD.FileName, store, iter);
+			Welsano.Additional.ExportGladeDialog MyED = new Welsano.Additional.ExportGladeDialog(this);
+			bool[] columns = MyED.Run();
+			MyED.Close();
+			store.GetIterFirst(out iter);
+			ExportTo ExportHtml = new ExportTo(popup, store, iter, columns);
+			ExportHtml.HTML(MyCD.FileName);
 			ExportHtml = null;
 		}
 		MyCD.Close();
@@ -1059,6 +1065,8 @@ namespace Welsano.Gui
 	
 	public void OnToolbarUploadDirClicked() {
 		UploadDirGladeDialog MyUD = new UploadDirGladeDialog(config,this);
+		MyUD.Run();
+		MyUD.Close();
 	}
 
 
@@ -1083,7 +1091,7 @@ namespace Welsano.Gui
 
 	public void OnToolbarSaveLogClicked() {
 		MyChooserDialog MyCD = new MyChooserDialog(this);	        		
-		ResponseType res = MyCD.SaveAsDialog("Export Log view to Text.");
+		ResponseType res = MyCD.SaveAsDialog("Export Log view to Text.", false);
 		MyCD.Hide();
 	    	if (res == ResponseType.Ok && MyCD.FileName.Length != 0) {
 			Console.WriteLine(MyCD.FileName);
@@ -1144,7 +1152,7 @@ namespace Welsano.Gui
         	MyPD.SelectXisoInBatchXisos(false);
 	    }
 	    else
-            	MyPD.UpdateXiso (iso.xisofilename,iso.GameRootFolder,iso.GameFolder,iso.Nbfiles,iso.totfilesize,true);
+            	MyPD.UpdateXiso (iso.xisofilename,iso.GameRootFolder,iso.GameFolder,iso.Nbfiles,iso.totfilesize,true,iso.xisocompat);
 	    
 	    DateTime x = DateTime.Now;
         
@@ -1178,14 +1186,14 @@ namespace Welsano.Gui
 		popup.Info("You cancelled the operation or there has been an error.\n\nYou will need to reboot the XBOX if your dashboard is Avalaunch.");
 		elapsedTime = null;
 		MyPD = null;
-		GC.Collect();
+		System.GC.Collect();
 			Console.WriteLine("Aborted xISO extraction.\n");
 		return false;
 	    }
 	    
 	    elapsedTime = null;
 	    MyPD = null;
-	    GC.Collect();
+	    System.GC.Collect();
 		Console.WriteLine("End Extract xISO\n");
 		return true;    
         }

@@ -6,7 +6,7 @@ class MainClass
 		public static void Main (string[] args)
 		{
 			Gtk.Application.Init ();
-			new GUI.MyWindow ();
+			new Welsano.Gui.MyGui ();
 			Gtk.Application.Run ();
 		}
 }

@@ -856,19 +856,19 @@ namespace Welsano.Gui
                     string[] addinfo =  new String[11];
                     if (iso.GameRegion == 1) {
                         addinfo = new string[] {iso.GameName,labelR1.Text,iso.GameFolder,
-                            Path.GetFileName(iso.xisofilename),"NTSC",Entryxboxdir.Text,iso.Nbfiles.ToString(),
+                            System.IO.Path.GetFileName(iso.xisofilename),"NTSC",Entryxboxdir.Text,iso.Nbfiles.ToString(),
                             iso.Nbdir.ToString(),iso.xisofilename,iso.totfilesize.ToString(),config.GetNameActive()};
                     } else if (iso.GameRegion == 2) {
                         addinfo = new string[] {iso.GameName,labelR1.Text,iso.GameFolder,
-                            Path.GetFileName(iso.xisofilename),"JP",Entryxboxdir.Text,iso.Nbfiles.ToString(),
+                            System.IO.Path.GetFileName(iso.xisofilename),"JP",Entryxboxdir.Text,iso.Nbfiles.ToString(),
                             iso.Nbdir.ToString(),iso.xisofilename,iso.totfilesize.ToString(),config.GetNameActive()};
                     } else if (iso.GameRegion == 4) {
                         addinfo = new string[] {iso.GameName,labelR1.Text,iso.GameFolder,
-                            Path.GetFileName(iso.xisofilename),"PAL",Entryxboxdir.Text,iso.Nbfiles.ToString(),
+                            System.IO.Path.GetFileName(iso.xisofilename),"PAL",Entryxboxdir.Text,iso.Nbfiles.ToString(),
                             iso.Nbdir.ToString(),iso.xisofilename,iso.totfilesize.ToString(),config.GetNameActive()};
                     } else {
                         addinfo = new string[] {iso.GameName,labelR1.Text,iso.GameFolder,
-                            Path.GetFileName(iso.xisofilename),"Mix",Entryxboxdir.Text,iso.Nbfiles.ToString(),
+                            System.IO.Path.GetFileName(iso.xisofilename),"Mix",Entryxboxdir.Text,iso.Nbfiles.ToString(),
                             iso.Nbdir.ToString(),iso.xisofilename,iso.totfilesize.ToString(),config.GetNameActive()};
                     }
 
@@ -1024,8 +1024,8 @@ namespace Welsano.Gui
 
                     iso.getfileiniso();
 
-                    string game=Path.GetFileName(filename);
-                    game=game.Substring(0,Path.GetFileName(filename).LastIndexOf('.'));
+                    string game=System.IO.Path.GetFileName(filename);
+                    game=game.Substring(0,System.IO.Path.GetFileName(filename).LastIndexOf('.'));
                     iso.GameFolder=game;
                     game=null;
                     // Convert ISO
@@ -1337,7 +1337,7 @@ namespace Welsano.Gui
                         }
                         else
                         {
-                            File.Delete("saves"+Path.DirectorySeparatorChar+id+".zip");
+                            File.Delete("saves"+System.IO.Path.DirectorySeparatorChar+id+".zip");
                             save.RemoveOne(SaveInfos, id);
                         }
                         save=null;
@@ -1440,7 +1440,7 @@ namespace Welsano.Gui
                 CurrentGame.Add ((string)((TreeSelection) o).TreeView.Model.GetValue(iter, 9));
                 CurrentGame.Add ((string)((TreeSelection) o).TreeView.Model.GetValue(iter, 10));
                 CurrentGame.Add (labelIDresult.Text);
-                labelPathresult.Text=Path.GetDirectoryName(CurrentGame[2].ToString().Substring(0,CurrentGame[2].ToString().LastIndexOf('/')-1));
+                labelPathresult.Text=System.IO.Path.GetDirectoryName(CurrentGame[2].ToString().Substring(0,CurrentGame[2].ToString().LastIndexOf('/')-1));
 
                 System.Console.WriteLine("Nb info in CurrentGame: "+CurrentGame.Count);
                 System.Console.WriteLine("==> {0},{1},{2},{3}",
@@ -1478,7 +1478,7 @@ namespace Welsano.Gui
             {
                 try
                 {
-                    Gdk.Pixbuf logoicon=GetPixbufFromFile("titleimage"+Path.DirectorySeparatorChar+id+".bmp");
+                    Gdk.Pixbuf logoicon=GetPixbufFromFile("titleimage"+System.IO.Path.DirectorySeparatorChar+id+".bmp");
                     logo.Pixbuf=logoicon;
                     logoicon=null;
                 }
@@ -2004,8 +2004,8 @@ namespace Welsano.Gui
                 sw.Close ();
                 sw=null;
                 System.Console.WriteLine("Outputting log to file done.");
-                popup.Info("Log message save to file \n"+Path.GetFileName(savechooser.FileName));
-                AppendText("Log message save to file "+Path.GetFileName(savechooser.FileName));
+                popup.Info("Log message save to file \n"+System.IO.Path.GetFileName(savechooser.FileName));
+                AppendText("Log message save to file "+System.IO.Path.GetFileName(savechooser.FileName));
             }
             savechooser.Close();
             savechooser=null;
