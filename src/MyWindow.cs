@@ -713,7 +713,6 @@ namespace Welsano.Gui
 
             		ftpToXbox.config = config;
 		}
-        	MyPrefGlade.Close();
         	MyPrefGlade = null;
 	}
 
@@ -1065,8 +1064,6 @@ namespace Welsano.Gui
 	
 	public void OnToolbarUploadDirClicked() {
 		UploadDirGladeDialog MyUD = new UploadDirGladeDialog(config,this);
-		MyUD.Run();
-		MyUD.Close();
 	}
 
 

@@ -108,12 +108,14 @@ namespace EnterpriseDT.Net.Ftp
 
 		public void Get(string localPath, string remoteFile)
 		{
-			Transfer(ftp.DownloadFile(localPath, remoteFile, FtpLocalExists.Overwrite, FtpVerify.None, null), remoteFile);
+			try { Transfer(ftp.DownloadFile(localPath, remoteFile, FtpLocalExists.Overwrite, FtpVerify.None, null), remoteFile); }
+			catch (FtpException e) { throw new FTPException(Reason(e)); }
 		}
 
 		public void Put(string localPath, string remoteFile)
 		{
-			Transfer(ftp.UploadFile(localPath, remoteFile, FtpRemoteExists.Overwrite, false, FtpVerify.None, null), remoteFile);
+			try { Transfer(ftp.UploadFile(localPath, remoteFile, FtpRemoteExists.Overwrite, false, FtpVerify.None, null), remoteFile); }
+			catch (FtpException e) { throw new FTPException(Reason(e)); }
 		}
 
 		/* The lines of the listing as the server sends them */
