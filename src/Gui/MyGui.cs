@@ -695,8 +695,8 @@ namespace Welsano.Gui
                 System.Console.WriteLine("Exception (in Gladegui::Ftp_Thread): " + e.Message);
                 ftpToXbox.Online = false;
                 ftpToXbox.action=FtpToXbox.Action.ready;
-                ftp_worker.Abort();
                 ftpToXbox.In_Thread = false;
+                ftp_worker.Abort();
             }
 
         }
@@ -1112,6 +1112,7 @@ namespace Welsano.Gui
             {
                 System.Console.WriteLine("In Ftp_SaveThread");
                 ftpToXbox.Done=false;
+                ftpToXbox.Rootspace=null;
                 ftpToXbox.In_Thread=true;
                 ftpToXbox.GetListSaveGame();
                 ftp_worker.Abort();
@@ -1125,8 +1126,8 @@ namespace Welsano.Gui
                 System.Console.WriteLine("Exception (in Gladegui::Ftp_SaveThread): " + e.Message);
                 ftpToXbox.Online = false;
                 ftpToXbox.action=FtpToXbox.Action.ready;
-                ftp_worker.Abort();
                 ftpToXbox.In_Thread = false;
+                ftp_worker.Abort();
             }
 
         }
@@ -1166,7 +1167,7 @@ namespace Welsano.Gui
             try
             {
                 System.Console.WriteLine("In Ftp_BackupThread");
-                ftpToXbox.Done=false;
+                ftpToXbox.Done=true;
                 ftpToXbox.In_Thread=true;
                 ftpToXbox.BackupAllSaveGame(SaveInfos);
                 ftp_worker.Abort();
@@ -1180,8 +1181,8 @@ namespace Welsano.Gui
                 System.Console.WriteLine("Exception (in Gladegui::Ftp_BackupThread): " + e.Message);
                 ftpToXbox.Online = false;
                 ftpToXbox.action=FtpToXbox.Action.ready;
-                ftp_worker.Abort();
                 ftpToXbox.In_Thread = false;
+                ftp_worker.Abort();
             }
 
         }
@@ -1536,6 +1537,7 @@ namespace Welsano.Gui
             {
                 store2.GetPath(iter);
                 store2.Remove(ref iter);
+                RefreshBatchInfo();
             }
         }
 
@@ -2236,6 +2238,7 @@ namespace Welsano.Gui
         private void GenerateXboxsConnectionCombo()
         {
             // remove previous combobox
+            XboxsConnectionCombo.Changed -= new EventHandler(OnConnectionComboActivated);
             Gtk.ListStore store =(Gtk.ListStore) XboxsConnectionCombo.Model ;
             store.Clear();
 
