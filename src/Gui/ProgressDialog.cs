@@ -278,7 +278,7 @@ namespace Welsano.Gui {
             UpdateFTPinfo2(Index, xisostruct.xboxdir);
             iso.sendfile = 0;
             iso.totsendsize = 0;
-            labelFilename.Text = "Preparing tranfert for next iso...";
+            Gtk.Application.Invoke (delegate { labelFilename.Text = "Preparing tranfert for next iso..."; });
         }
     }
 	public void UpdateFTPinfo(Config config,int Index,string dir){
@@ -348,8 +348,8 @@ namespace Welsano.Gui {
             System.Console.WriteLine ("End progress_Thread");
         } catch (Exception e) {
             Console.WriteLine ("Exception (In ProgressDialog::progress_Thread):\n" + e.Message );
+            Gtk.Application.Invoke (delegate { dialog.Hide (); });
             progress_worker.Abort ();
-            dialog.Hide ();
             throw e;
         }
     }
