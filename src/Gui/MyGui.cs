@@ -1038,6 +1038,7 @@ namespace Welsano.Gui
                     iso.GameName=null;
                     iso.GameRootFolder=null;
                     iso.xisofilename=null;
+                    iso.xbe=true;
 
                 }
             }
