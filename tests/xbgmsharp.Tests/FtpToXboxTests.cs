@@ -213,7 +213,7 @@ namespace Welsano.Tests
 		}
 
 		[Fact]
-		public void AnImageIsUploadedToTheXboxInBoostMode()
+		public void ImagesOfABatchAreUploadedToTheXboxInBoostMode()
 		{
 			using (WorkDir work = new WorkDir())
 			using (Xbox x = new Xbox("avalaunch"))
@@ -226,6 +226,13 @@ namespace Welsano.Tests
 				Assert.Equal(XisoTests.Xbe, File.ReadAllBytes(Path.Combine(x.Root, "F:/Test Game/default.xbe")));
 				Assert.Equal(XisoTests.Intro, File.ReadAllBytes(Path.Combine(x.Root, "F:/Test Game/media/intro.bik")));
 				Assert.Equal(XisoTests.Readme, File.ReadAllBytes(Path.Combine(x.Root, "F:/Test Game/readme.txt")));
+
+				// the next image of a batch, through the same upload
+				upload.DoBackgroundWork(iso, "G:/Games/", "Second", "127.0.0.1", x.Port, "xbox", "xbox", "G:/Games/");
+				for (int i = 0; i < 50 && x.Printed.Count < 2; i++) System.Threading.Thread.Sleep(100);
+				Assert.Equal(new object[] { "BOOST 3 files", "BOOST 3 files" }, x.Printed.ToArray());
+				Assert.Equal(XisoTests.Intro, File.ReadAllBytes(Path.Combine(x.Root, "G:/Games/Second/media/intro.bik")));
+				Assert.Equal(2 * (XisoTests.Intro.Length + XisoTests.Readme.Length + XisoTests.Xbe.Length), upload.Batchsendsizefile);
 			}
 		}
 
