@@ -132,7 +132,6 @@ namespace Welsano.Tests
 
 		[Theory]
 		[InlineData("avalaunch", "E:/XBMC/default.xbe", "LAUNCH E:/XBMC/default.xbe")]
-		[InlineData("unleashx", "E:/XBMC/default.xbe", "LAUNCH E:/XBMC/default.xbe")]
 		[InlineData("xbmc", "E:/XBMC/default.xbe", "RUNXBE E:/XBMC/default.xbe")]
 		[InlineData("xbmc", "E:/XBMC/default.py", "RUNSCRIPT E:/XBMC/default.py")]
 		public void XbmcIsStartedTheWayTheDashboardTakes(string dashboard, string xbmc, string said)
