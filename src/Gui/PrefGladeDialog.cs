@@ -90,7 +90,7 @@ namespace Welsano.Gui
 						error = "Two Xbox connections are named \"" + xboxs[i].name + "\".";
 				if (error != null)
 				{
-					MessageDialog md = new MessageDialog(prefdialog, DialogFlags.Modal, MessageType.Error, ButtonsType.Ok, error);
+					MessageDialog md = new MessageDialog(prefdialog, DialogFlags.Modal, MessageType.Error, ButtonsType.Ok, false, "{0}", error);
 					md.Run();
 					md.Destroy();
 					Select(i);
