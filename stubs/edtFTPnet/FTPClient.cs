@@ -25,18 +25,15 @@ namespace EnterpriseDT.Net.Ftp
 	{
 		private string name;
 		private bool dir;
-		private long size;
 
-		public FTPFile(string name, bool dir, long size)
+		public FTPFile(string name, bool dir)
 		{
 			this.name = name;
 			this.dir = dir;
-			this.size = size;
 		}
 
 		public string Name { get { return name; } }
 		public bool Dir { get { return dir; } }
-		public long Size { get { return size; } }
 	}
 
 	public class FTPClient
@@ -131,7 +128,7 @@ namespace EnterpriseDT.Net.Ftp
 		{
 			ArrayList files = new ArrayList();
 			foreach (FtpListItem item in List(dirname))
-				files.Add(new FTPFile(item.Name, item.Type == FtpObjectType.Directory, item.Size));
+				files.Add(new FTPFile(item.Name, item.Type == FtpObjectType.Directory));
 			return (FTPFile[]) files.ToArray(typeof(FTPFile));
 		}
 
