@@ -348,6 +348,7 @@ namespace Welsano.Gui {
             System.Console.WriteLine ("End progress_Thread");
         } catch (Exception e) {
             Console.WriteLine ("Exception (In ProgressDialog::progress_Thread):\n" + e.Message );
+            if (!(e is ThreadAbortException)) IsCancel = true;
             Gtk.Application.Invoke (delegate { dialog.Hide (); });
             progress_worker.Abort ();
             throw e;
