@@ -48,7 +48,7 @@ namespace Welsano.Gui
 			Gtk.ResponseType response = (Gtk.ResponseType) chooser.Run ();
 			if (response == Gtk.ResponseType.Ok)
 			 {
-			    Name = chooser.Filename;
+			    Name = (chooser.Filename != null) ? chooser.Filename : "";
 				Console.WriteLine ("FileChooserDialog filename = '{0}'", chooser.Filename);
  			 } else {
 			 	Name = "";
@@ -110,7 +110,7 @@ namespace Welsano.Gui
 			Gtk.ResponseType response = (Gtk.ResponseType) chooser.Run ();
 			if (response == Gtk.ResponseType.Ok)
 			 {
-			    Name = chooser.Filename;
+			    Name = (chooser.Filename != null) ? chooser.Filename : "";
 				Console.WriteLine ("DirChooserDialog filename = '{0}'", chooser.Filename);
  			 } else {
 			 	Name = "";
