@@ -128,6 +128,7 @@ namespace Welsano.Core
 				Index = this.config.GetIndexActive();
 				ftp = new FTPClient(this.config.xboxs[Index].ip, this.config.xboxs[Index].port);
 				ftp.DebugResponses(true);
+				ftp.SetLogStream(logger.logWriter);
 				ftp.Login(this.config.xboxs[Index].username, this.config.xboxs[Index].password);
 				ftp.System();
 				this.UpdateStatus(true);
@@ -658,6 +659,7 @@ namespace Welsano.Core
 				results = null;
 				savelist = null;
 			       this.Disconnect();
+			       if (InThread && EventUpdated != null) EventUpdated(null, null);
 				}
 			catch (Exception e)
 				{
@@ -759,6 +761,7 @@ namespace Welsano.Core
 				z = null;
 				Directory.SetCurrentDirectory("..");
 				this.Disconnect();
+				if (InThread && EventUpdated != null) EventUpdated(null, null);
 				}
 			catch (Exception e)
 				{

@@ -65,6 +65,16 @@ namespace EnterpriseDT.Net.Ftp
 			ftp.Config.LogToConsole = on;
 		}
 
+		/* Writes each command and reply of the session to log */
+		public void SetLogStream(TextWriter log)
+		{
+			ftp.LegacyLogger = delegate(FtpTraceLevel level, string line) {
+				if (!line.StartsWith("Command:") && !line.StartsWith("Response:")) return;
+				log.WriteLine(line);
+				log.Flush();
+			};
+		}
+
 		public FTPTransferType TransferType
 		{
 			set {

@@ -187,6 +187,44 @@ namespace Welsano.Tests
 		}
 
 		[Fact]
+		public void InThreadModeTheLastEventOfASavesScanOrBackupSeesReady()
+		{
+			using (new WorkDir())
+			using (Xbox x = new Xbox("avalaunch"))
+			{
+				Games(x);
+				FtpToXbox ftp = x.Ftp(x.Config("xbox"), new Shown(), new ArrayList());
+				ArrayList seen = new ArrayList();
+				ftp.EventUpdated += delegate { seen.Add(ftp.action.ToString() + " " + (ftp.MySaveInfo != null)); };
+				ftp.In_Thread = true;
+				ftp.GetListSaveGame();
+				Assert.Equal("ready True", seen[seen.Count - 1]);
+				Assert.Equal(2, ftp.MySaveInfo.Length);
+				seen.Clear();
+				ftp.BackupAllSaveGame(ftp.MySaveInfo);
+				Assert.Contains("getbackup True", (string[]) seen.ToArray(typeof (string)));
+				Assert.Equal("ready True", seen[seen.Count - 1]);
+			}
+		}
+
+		[Fact]
+		public void TheLogGetsTheCommandsAndRepliesOfAScan()
+		{
+			using (new WorkDir())
+			using (Xbox x = new Xbox("avalaunch"))
+			{
+				Games(x);
+				FtpToXbox ftp = x.Ftp(x.Config("xbox"), new Shown(), new ArrayList());
+				ArrayList log = new ArrayList();
+				ftp.loggerViews += delegate(string msg) { log.Add(msg); };
+				ftp.GetTitles(false);
+				Assert.Single(log);
+				Assert.Contains("SITE TITLES F:/", (string) log[0]);
+				Assert.Contains("200-F:/Halo/default.xbe", (string) log[0]);
+			}
+		}
+
+		[Fact]
 		public void ASaveIsBackedUpDeletedAndPushedBack()
 		{
 			using (new WorkDir())
