@@ -308,8 +308,8 @@ namespace Welsano.Xiso
 			Console.WriteLine(char.IsPunctuation(a_chars[x])+"[" + a_chars[x] + "]");
 		}
 		
-		GameName = new string(a_chars);
-		GameFolder = new string(bad_chars);
+		GameName = new string(a_chars).TrimEnd('\0');
+		GameFolder = new string(bad_chars).TrimEnd('\0');
 		
 		Console.WriteLine("Game Name: ["+GameName+"]");
 		

@@ -67,7 +67,7 @@ namespace Welsano.Xiso
 
               byte[] defaultData = new byte[XISO_HEADER_OFFSET];
               xisofs.Write(defaultData, 0, XISO_HEADER_OFFSET);
-              xisofs.Write(XISO_HEADER_DATA);
+              xisofs.Write(System.Text.Encoding.ASCII.GetBytes(XISO_HEADER_DATA));
               
               defaultData = new byte[XISO_SECTOR_OFFSET_SIZE];
               xisofs.Write(defaultData, 0, XISO_SECTOR_OFFSET_SIZE);
@@ -82,7 +82,7 @@ namespace Welsano.Xiso
 
           defaultData = new byte[XISO_UNUSED_SIZE];
           xisofs.Write(defaultData, 0, XISO_UNUSED_SIZE);
-          xisofs.Write(XISO_HEADER_DATA);
+          xisofs.Write(System.Text.Encoding.ASCII.GetBytes(XISO_HEADER_DATA));
             
             } catch(EndOfStreamException caught) {
               System.Console.WriteLine("{0} caught and ignored. Using default values.", caught.GetType().Name); 

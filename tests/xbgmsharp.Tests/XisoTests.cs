@@ -28,7 +28,8 @@ namespace Welsano.Tests
 				iso.xbe = true;
 				iso.getfileiniso();
 				Assert.Null(iso.ErrMsg);
-				Assert.Equal("Test Game", iso.GameName.TrimEnd('\0'));
+				Assert.Equal("Test Game", iso.GameName);
+				Assert.Equal("Test Game", iso.GameFolder);
 				Assert.Equal("4d530004", iso.Title_ID);
 				Assert.Equal(4, iso.GameRegion);
 				Assert.Equal(3, iso.Nbfiles);
@@ -49,6 +50,19 @@ namespace Welsano.Tests
 				iso.getfileiniso();
 				Assert.Equal("Error file does not appear to be a xbox iso image.", iso.ErrMsg);
 				Assert.Equal(0, iso.Nbfiles);
+			}
+		}
+
+		[Fact]
+		public void ANewImageHasTheHeaderThatImagesAreReadBy()
+		{
+			using (WorkDir work = new WorkDir())
+			{
+				new XisoCreateClass().calculate(work.Path);
+				XisoInfoClass iso = new XisoInfoClass();
+				iso.xisofilename = Path.Combine(work.Path, @"J:\test-xiso.iso");
+				iso.getfileiniso();
+				Assert.Null(iso.ErrMsg);
 			}
 		}
 

@@ -200,6 +200,9 @@ namespace Welsano.Xiso
 		  	cur.fname =  System.Text.Encoding.ASCII.GetString(tmpdata, 0, cur.fnamelen);
   			tmpdata=null;
   			compat(ref cur, dtable);
+  			// a name with folder parts would be written outside the target folder
+  			if (Path.GetFileName(cur.fname) != cur.fname || cur.fname == "." || cur.fname == "..")
+  				throw new IOException("Error bad file name in xbox iso image: [" + cur.fname + "]");
 
   			if(cur.fname != null && cur.attribs == 0x10) {
 			  		Directory.CreateDirectory(cur.fname);

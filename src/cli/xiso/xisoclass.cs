@@ -187,6 +187,9 @@ namespace Xiso
   			xisoReader.BaseStream.Read(bufferdir,0,bufferdir.Length);
 			cur.fname = System.Text.Encoding.ASCII.GetString(bufferdir,0,cur.fnamelen);
 			bufferdir = null;
+			// a name with folder parts would be written outside the target folder
+			if (Path.GetFileName(cur.fname) != cur.fname || cur.fname == "." || cur.fname == "..")
+				throw new IOException("Error bad file name in xbox iso image: ["+cur.fname+"]");
 
 			if (cur.fname != null && cur.attribs == 16) 
 			{
@@ -571,8 +574,8 @@ namespace Xiso
 					good[i] = asciiChars[i];
 			}
 			// set var
-			GameName = new string(asciiChars);
-			GameFolder = new string(good);
+			GameName = new string(asciiChars).TrimEnd('\0');
+			GameFolder = new string(good).TrimEnd('\0');
 
 			// game region read
 			// Seek offset 'to certificate header'
