@@ -145,8 +145,8 @@ namespace Welsano.Core
 				else
 					{
 					action = Action.ready;
-					throw (new Exception ("Can't connect to Xbox:\n" + e.Message));
 					}
+				throw (new Exception ("Can't connect to Xbox:\n" + e.Message));
 				}
 			}
 
@@ -252,7 +252,7 @@ namespace Welsano.Core
 				{ this.Connect(); } 
 			catch (Exception e)
 				{ Console.WriteLine("Caught exception (in FtpToXbox::GetTitles):" + e.Message);
-				  this.Disconnect(); throw (new Exception (e.Message));
+				  if (ftp != null) this.Disconnect(); throw (new Exception (e.Message));
 				}
 			action = Action.scan;
 	       if (InThread && EventUpdated != null) EventUpdated(null, null);			
@@ -332,6 +332,8 @@ namespace Welsano.Core
 				{
 				Console.WriteLine("Caught FTP exception: " + e2.Message);
 				action = Action.ready;
+				this.Disconnect();
+				return false;
 				}
 			this.Disconnect();
 			return true;
@@ -372,6 +374,8 @@ namespace Welsano.Core
 				{
 				Console.WriteLine("Caught FTP exception: " + e2.Message);
 				action = Action.ready;
+				this.Disconnect();
+				return false;
 				}
 			this.Disconnect();
 			return true;
@@ -845,11 +849,12 @@ namespace Welsano.Core
 			foreach (string dirname in dirnames)
 			{
 			string[] dirlist = Directory.GetDirectories(dirname);
-			string[] filelist = Directory.GetFiles(Path.GetFileName(dirname));
+			string[] filelist = Directory.GetFiles(dirname);
 			ftp.Mkdir(Path.GetFileName(dirname));
 			ftp.Chdir(Path.GetFileName(dirname));
 			foreach (string file in filelist)
 				ftp.Put(file, Path.GetFileName(file));
+			this.Adddir(dirlist);
 			ftp.Chdir("..");
 			}
 			}

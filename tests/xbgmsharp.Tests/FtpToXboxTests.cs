@@ -24,6 +24,7 @@ namespace Welsano.Tests
 			x.File("E:/UDATA/4d530004/TitleMeta.xbx", System.Text.Encoding.Unicode.GetBytes("\uFEFFTitleName=Halo\r\n"));
 			x.File("E:/UDATA/4d530004/0001/SaveMeta.xbx", System.Text.Encoding.Unicode.GetBytes("\uFEFFName=Profile One\r\n"));
 			x.File("E:/UDATA/4d530004/0001/save.dat", Save);
+			x.File("E:/UDATA/4d530004/0001/maps/deep.dat", Save);
 			x.File("E:/UDATA/0000abcd/0002/save.dat", Save);
 			x.File("E:/XBMC/default.xbe", Build.Xbe(0x0facfac0, "XBMC", 7));
 		}
@@ -105,9 +106,10 @@ namespace Welsano.Tests
 				ftp.GetTitles(false);
 				Assert.Equal("Halo Combat Evolved", ((string[]) ftp.gameSummary.info[0])[0]);
 
-				ftp.DeleteGame(Halo(), false);
+				Assert.True(ftp.DeleteGame(Halo(), false));
 				Assert.False(x.Exists("F:/Halo"));
 				Assert.True(x.Exists("E:/UDATA/4d530004"));
+				Assert.False(ftp.DeleteGame(Halo(), false));
 				ftp.DeleteGame(new ArrayList(new string[] { "Zelda", "default.xbe", "F:/Zelda/", "0000abcd" }), true);
 				Assert.False(x.Exists("F:/Zelda"));
 				Assert.False(x.Exists("E:/UDATA/0000abcd"));
@@ -241,9 +243,11 @@ namespace Welsano.Tests
 				Assert.True(ftp.DeleteSaveGame("4d530004", null, false));
 				Assert.False(x.Exists("E:/UDATA/4d530004"));
 				Assert.False(x.Exists("E:/TDATA/4d530004"));
+				Assert.False(ftp.DeleteSaveGame("4d530004", null, false));
 
 				ftp.PushOneSaveGame("4d530004");
 				Assert.Equal(Save, File.ReadAllBytes(Path.Combine(x.Root, "E:/UDATA/4d530004/0001/save.dat")));
+				Assert.Equal(Save, File.ReadAllBytes(Path.Combine(x.Root, "E:/UDATA/4d530004/0001/maps/deep.dat")));
 				Assert.True(x.Exists("E:/UDATA/4d530004/TitleMeta.xbx"));
 				Assert.False(Directory.Exists("saves/4d530004"));
 			}
@@ -286,7 +290,53 @@ namespace Welsano.Tests
 				Assert.Contains("530", e.Message);
 				Assert.False(ftp.LaunchGame(Halo()));
 				Assert.True((DateTime.Now - start).TotalSeconds < 10);
+
+				// a scan in the window's thread is told why it stopped
+				ftp.In_Thread = true;
+				e = Assert.Throws<Exception>(delegate { ftp.GetTitles(false); });
+				Assert.StartsWith("Can't connect to Xbox:\n", e.Message);
 			}
+		}
+
+		[Fact]
+		public void AConnectionThatCannotBeMadeIsTold()
+		{
+			using (new WorkDir())
+			{
+				Build.Config();
+				Welsano.Config config = new Welsano.Config();
+				config.SetDefaultToActive();
+				FtpToXbox ftp = new FtpToXbox(ref config, new Shown());
+				Exception e = Assert.Throws<Exception>(delegate { ftp.GetTitles(false); });
+				Assert.StartsWith("Can't connect to Xbox:\n", e.Message);
+			}
+		}
+
+		[Fact]
+		public void ASaveZipWithAFileAtItsRootIsExtracted()
+		{
+			using (WorkDir work = new WorkDir())
+			{
+				ICSharpCode.SharpZipLib.Zip.ZipOutputStream zip = new ICSharpCode.SharpZipLib.Zip.ZipOutputStream(File.Create("4d530004.zip"));
+				foreach (string name in new string[] { "TitleMeta.xbx", "4d530004/0001/save.dat" })
+				{
+					zip.PutNextEntry(new ICSharpCode.SharpZipLib.Zip.ZipEntry(name));
+					zip.Write(Save, 0, Save.Length);
+				}
+				zip.Close();
+				Zip.Extract("4d530004.zip", "4d530004", true);
+				Assert.Equal(Save, File.ReadAllBytes("4d530004/0001/save.dat"));
+				Assert.Equal(Save, File.ReadAllBytes("TitleMeta.xbx"));
+			}
+		}
+
+		[Fact]
+		public void TheLogIsClosedWithWhatWasLeftInItsWriter()
+		{
+			FtpLogger logger = new FtpLogger();
+			logger.Init();
+			logger.logWriter.Write("220 Xbox ready");
+			logger.Close();
 		}
 	}
 }

@@ -30,9 +30,9 @@ namespace Welsano.Core {
 			} 
 	
 			public void Close() {
-			  logReader.Close();
 				logWriter.Flush();
 				logWriter.Close();
+			  logReader.Close();
 				memStream.Close();
 			}
 			

@@ -49,8 +49,8 @@ public static void Extract(string args, string dir, bool full) {
       if (!IsUnderCurrentDirectory(Path.Combine(directoryName, fileName))) {
       Console.WriteLine("Error: Skipping zip entry outside of the working directory: " + theEntry.Name);
       continue; }
-      Directory.CreateDirectory(directoryName); 
-      CreateFile(directoryName + Path.DirectorySeparatorChar + fileName, s); }
+      if (directoryName.Length != 0) Directory.CreateDirectory(directoryName); 
+      CreateFile(Path.Combine(directoryName, fileName), s); }
       else if(fileName != String.Empty) {      
       CreateFile(dir + Path.DirectorySeparatorChar + fileName, s); } 
   		directoryName = null;

@@ -89,6 +89,7 @@ public void Adddir(string[] dirnames) {
 					    s.PutNextEntry(entry);
 					    s.Write(buffer, 0, buffer.Length);
 					}
+					Adddir(Directory.GetDirectories(dirname));
 			    }
 
 			}
