@@ -8,12 +8,12 @@ namespace FreeImageAPI
 
 	public class FreeImage {
 		[DllImport("FreeImage.dll", CharSet = CharSet.Ansi)]
-        public static extern int FreeImage_Load(FIF format, string filename, int flags);
+        public static extern System.IntPtr FreeImage_Load(FIF format, string filename, int flags);
 
         [DllImport("FreeImage.dll", CharSet = CharSet.Ansi)]
-        public static extern void FreeImage_Unload(int handle);
+        public static extern void FreeImage_Unload(System.IntPtr handle);
         
         [DllImport("FreeImage.dll", CharSet = CharSet.Ansi)]
-        public static extern bool FreeImage_Save(FIF format, int handle, string filename, int flags);
+        public static extern bool FreeImage_Save(FIF format, System.IntPtr handle, string filename, int flags);
 	}
 }

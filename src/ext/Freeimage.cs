@@ -38,7 +38,7 @@ namespace Welsano.Xiso
 				xprImage.Close();
 				xprdata.Close();
 				
-				int bitmap;
+				IntPtr bitmap;
 				bitmap = FreeImage.FreeImage_Load(FIF.FIF_DDS, filename + ".xpr", 0);
             	FreeImage.FreeImage_Save(FIF.FIF_BMP, bitmap, filename + ".bmp", 0);
             	FreeImage.FreeImage_Unload(bitmap);
@@ -160,7 +160,7 @@ namespace Welsano.Xiso
 				ddsis.Close();
 				ddsisFile.Close();
 				
-				int bitmap;
+				IntPtr bitmap;
 				bitmap = FreeImage.FreeImage_Load(FIF.FIF_DDS, filename + ".dds", 0);
             	FreeImage.FreeImage_Save(FIF.FIF_BMP, bitmap, filename + ".bmp", 0);
             	FreeImage.FreeImage_Unload(bitmap);

@@ -23,6 +23,9 @@ public class CheckEnvOs {
 		  Gtk.Rc.Parse("gtkrc");
 		  }
 		workingdir= Environment.GetEnvironmentVariable("USERPROFILE")+ "\\xbgmsharp";  
+		} else {
+	    Console.WriteLine("Running Windows " + Environment.OSVersion.Version.ToString());
+		workingdir= Environment.GetEnvironmentVariable("USERPROFILE")+ "\\xbgmsharp";
 		}
 	  } else if(Environment.OSVersion.ToString().StartsWith("Unix")) {
 	  if (Environment.OSVersion.Version.ToString().StartsWith("2.4") | 
