@@ -288,26 +288,26 @@ namespace Welsano.Gui
 		            		table.Attach (labelXbe, 0, 1, 0, 1);
 			    		Label labelSpace = new Label ("Space:  ");
 		            		labelSpace.SetAlignment (1, 2);
-		            		table.Attach (labelSpace, 0, 1, 0, 2);
+		            		table.Attach (labelSpace, 0, 1, 1, 2);
 			    		Label labelSlack = new Label ("Slack:  ");
 		            		labelSlack.SetAlignment (1, 3);
-		            		table.Attach (labelSlack, 0, 1, 0, 3);
+		            		table.Attach (labelSlack, 0, 1, 2, 3);
 			    		Label labelPath = new Label ("Path:  ");
 		            		labelPath.SetAlignment (1, 4);
-		            		table.Attach (labelPath, 0, 1, 0, 4);
+		            		table.Attach (labelPath, 0, 1, 3, 4);
 
 			    		labelIDresult=new Label ("");
 				    	labelIDresult.SetAlignment (0, 1);
         		    		table.Attach (labelIDresult, 1, 2, 0, 1);
 			    		labelSpaceresult=new Label ("");
 				    	labelSpaceresult.SetAlignment (0, 2);
-        		    		table.Attach (labelSpaceresult, 1, 2, 0, 2);
+        		    		table.Attach (labelSpaceresult, 1, 2, 1, 2);
 				    	labelSlackresult=new Label ("");
 				    	labelSlackresult.SetAlignment (0, 3);
-        		    		table.Attach (labelSlackresult, 1, 2, 0, 3);
+        		    		table.Attach (labelSlackresult, 1, 2, 2, 3);
 			    		labelPathresult=new Label ("");
 				    	labelPathresult.SetAlignment (0, 4);
-        		    		table.Attach (labelPathresult, 1, 2, 0, 4);
+        		    		table.Attach (labelPathresult, 1, 2, 3, 4);
 
 		            	Frame alltitles = new Frame (" All Titles ");
 		            	alltitles.BorderWidth = 3;
@@ -319,38 +319,38 @@ namespace Welsano.Gui
 		            		tablealltitles.Attach (labelAlltitles, 0, 1, 0, 1);
 			    		Label labelAllfiles = new Label ("Files:  ");
 		            		labelAllfiles.SetAlignment (1, 2);
-		            		tablealltitles.Attach (labelAllfiles, 0, 1, 0, 2);
+		            		tablealltitles.Attach (labelAllfiles, 0, 1, 1, 2);
 			    		Label labelAllfolders = new Label ("Folders:  ");
 		            		labelAllfolders.SetAlignment (1, 3);
-		            		tablealltitles.Attach (labelAllfolders, 0, 1, 0, 3);
+		            		tablealltitles.Attach (labelAllfolders, 0, 1, 2, 3);
 			    		Label labelAllsize = new Label ("Size:  ");
 		            		labelAllsize.SetAlignment (1, 4);
-		            		tablealltitles.Attach (labelAllsize, 0, 1, 0, 4);
+		            		tablealltitles.Attach (labelAllsize, 0, 1, 3, 4);
 			    		Label labelAllspace = new Label ("Space:  ");
 		            		labelAllspace.SetAlignment (1, 5);
-		            		tablealltitles.Attach (labelAllspace, 0, 1, 0, 5);
+		            		tablealltitles.Attach (labelAllspace, 0, 1, 4, 5);
 			    		Label LabelAllslack = new Label ("Slack:  ");
 		            		LabelAllslack.SetAlignment (1, 6);
-		            		tablealltitles.Attach (LabelAllslack, 0, 1, 0, 6);
+		            		tablealltitles.Attach (LabelAllslack, 0, 1, 5, 6);
 
 			    		labelAlltitlesResult=new Label ("");
 				    	labelAlltitlesResult.SetAlignment (0, 1);
         		    		tablealltitles.Attach (labelAlltitlesResult, 1, 2, 0, 1);
 			    		labelAllfilesResult=new Label ("");
 				    	labelAllfilesResult.SetAlignment (0, 2);
-        		    		tablealltitles.Attach (labelAllfilesResult, 1, 2, 0, 2);
+        		    		tablealltitles.Attach (labelAllfilesResult, 1, 2, 1, 2);
 				    	labelAllfoldersResult=new Label ("");
 				    	labelAllfoldersResult.SetAlignment (0, 3);
-        		    		tablealltitles.Attach (labelAllfoldersResult, 1, 2, 0, 3);
+        		    		tablealltitles.Attach (labelAllfoldersResult, 1, 2, 2, 3);
 			    		labelAllsizeResult=new Label ("");
 				    	labelAllsizeResult.SetAlignment (0, 4);
-        		    		tablealltitles.Attach (labelAllsizeResult, 1, 2, 0, 4);
+        		    		tablealltitles.Attach (labelAllsizeResult, 1, 2, 3, 4);
 				    	labelAllspaceResult=new Label ("");
 				    	labelAllspaceResult.SetAlignment (0, 5);
-        		    		tablealltitles.Attach (labelAllspaceResult, 1, 2, 0, 5);
+        		    		tablealltitles.Attach (labelAllspaceResult, 1, 2, 4, 5);
 			    		labelAllslackResult=new Label ("");
 				    	labelAllslackResult.SetAlignment (0, 6);
-        		    		tablealltitles.Attach (labelAllslackResult, 1, 2, 0, 6);  
+        		    		tablealltitles.Attach (labelAllslackResult, 1, 2, 5, 6);  
 
 		            	Frame freespace = new Frame (" Free Drive space ");
 		            	freespace.BorderWidth = 3;
@@ -362,26 +362,26 @@ namespace Welsano.Gui
 		            		tablefreespace.Attach (labelC, 0, 1, 0, 1);
 			    		Label labelE = new Label ("E:  ");
 		            		labelE.SetAlignment (1, 2);
-		            		tablefreespace.Attach (labelE, 0, 1, 0, 2);
+		            		tablefreespace.Attach (labelE, 0, 1, 1, 2);
 			    		Label labelF = new Label ("F:  ");
 		            		labelF.SetAlignment (1, 3);
-		            		tablefreespace.Attach (labelF, 0, 1, 0, 3);
+		            		tablefreespace.Attach (labelF, 0, 1, 2, 3);
 			    		DriveG = new Label ("G:  ");
 		            		DriveG.SetAlignment (1, 4);
-		            		tablefreespace.Attach (DriveG, 0, 1, 0, 4);
+		            		tablefreespace.Attach (DriveG, 0, 1, 3, 4);
 
 			    		labelResultDriveC=new Label ("");
 				    	labelResultDriveC.SetAlignment (0, 1);
         		    		tablefreespace.Attach(labelResultDriveC, 1, 2, 0, 1);
 			    		labelResultDriveE=new Label ("");
 				    	labelResultDriveE.SetAlignment (0, 2);
-        		    		tablefreespace.Attach (labelResultDriveE, 1, 2, 0, 2);
+        		    		tablefreespace.Attach (labelResultDriveE, 1, 2, 1, 2);
 				    	labelResultDriveF=new Label ("");
 				    	labelResultDriveF.SetAlignment (0, 3);	
-        		    		tablefreespace.Attach (labelResultDriveF, 1, 2, 0, 3);
+        		    		tablefreespace.Attach (labelResultDriveF, 1, 2, 2, 3);
 			    		labelResultDriveG=new Label ("");
 				    	labelResultDriveG.SetAlignment (0, 4);
-        		    		tablefreespace.Attach (labelResultDriveG, 1, 2, 0, 4);
+        		    		tablefreespace.Attach (labelResultDriveG, 1, 2, 3, 4);
 
 				// Download Icon Titles
 				DLicons = new CheckButton ();
@@ -612,20 +612,20 @@ namespace Welsano.Gui
 		            		tablebatchiso.Attach (nbbatchentry, 0, 1, 0, 1);
 			    		Label nbbatchsize = new Label("Batch Size: ");
 		            		nbbatchsize.SetAlignment (1,2);
-		            		tablebatchiso.Attach (nbbatchsize, 0, 1, 0, 2);
+		            		tablebatchiso.Attach (nbbatchsize, 0, 1, 1, 2);
 			    		Label nbbatchfiles = new Label("Batch Files: ");
 		            		nbbatchfiles.SetAlignment (1, 3);
-		            		tablebatchiso.Attach (nbbatchfiles, 0, 1, 0, 3);
+		            		tablebatchiso.Attach (nbbatchfiles, 0, 1, 2, 3);
 
 			    		labelnbbatchentry =new Label ("nbBatchEntry");
 				    	labelnbbatchentry.SetAlignment (0, 1);
         		    		tablebatchiso.Attach (labelnbbatchentry, 1, 2, 0, 1);
 			    		labelnbbatchsize =new Label ("nbBatchSize");
 				    	labelnbbatchsize.SetAlignment (0, 2);
-        		    		tablebatchiso.Attach (labelnbbatchsize, 1, 2, 0, 2);
+        		    		tablebatchiso.Attach (labelnbbatchsize, 1, 2, 1, 2);
 				    	labelnbbatchfiles =new Label ("nbBatchFiles");
 				    	labelnbbatchfiles.SetAlignment (0, 3);
-        		    		tablebatchiso.Attach (labelnbbatchfiles, 1, 2, 0, 3);			  
+        		    		tablebatchiso.Attach (labelnbbatchfiles, 1, 2, 2, 3);			  
 				halticons = new CheckButton ();
         		    	halticons.Label = "Shutdown XBOX After Transfert";
 				halticons.Active = false;
@@ -783,8 +783,8 @@ namespace Welsano.Gui
 		    }
 		    System.Threading.ThreadStart ftp_start = new System.Threading.ThreadStart(Ftp_Thread);
 		    ftp_worker = new System.Threading.Thread(ftp_start);
-		    ftp_worker.Start();
 		    main_notify = new ThreadNotify (new ReadyEvent (UpdateSummaryThread));
+		    ftp_worker.Start();
 		}
 	}
 
@@ -880,8 +880,7 @@ namespace Welsano.Gui
 		if (MyDD.action == 3) {deletesave = true;}
 		MyDD.Close();
             	MyDD = null;
-           	if (response == -5){
-	    		 ftpToXbox.DeleteGame(CurrentGame, deletesave);
+           	if (response == -5 && ftpToXbox.DeleteGame(CurrentGame, deletesave)){
 			AppendText("Game " +CurrentGame[0].ToString() + " deleted");
 			UpdateDeleteInfo(CurrentGame[0].ToString()); }
 	    }
@@ -947,7 +946,13 @@ namespace Welsano.Gui
 	    		iso.Nbfiles = 0;
 	    		iso.Nbdir = 0;
 	    		iso.totfilesize = 0;
-            		iso.getfileiniso();
+            		try { iso.getfileiniso(); }
+            		catch (Exception e) {
+            			Console.WriteLine("Exception (in MyWindow::OnToolbarOpenISOClicked): " + e.Message);
+            			popup.Error("Error: Unable to open/read iso file:\n" + iso.ErrMsg + "\n" + e.Message);
+            			MyCD.Close();
+            			return;
+            		}
 	    		labelR1.Text = iso.isosize.ToString() +" MB";
 	    		labelR2.Text = iso.Nbfiles.ToString();
 	    		labelR3.Text = iso.Nbdir.ToString();
@@ -1046,7 +1051,14 @@ namespace Welsano.Gui
 	    			iso.xbe = false;
 	    			iso.Nbfiles = 0;
 	    			iso.totfilesize = 0;
-            			iso.getfileiniso();
+            			try { iso.getfileiniso(); }
+            			catch (Exception e) {
+            				Console.WriteLine("Exception (in MyWindow::OnToolbarExtractISOClicked): " + e.Message);
+            				popup.Error("Error: Unable to open/read iso file:\n" + iso.ErrMsg + "\n" + e.Message);
+            				iso.xbe = true;
+            				MyCD.Close();
+            				return;
+            			}
 				tocurrentfile = System.IO.Path.GetFileName(myxisofilename);
 				tocurrentfile = tocurrentfile.Substring(0,System.IO.Path.GetFileName(myxisofilename).LastIndexOf('.'));
 	    			iso.GameFolder = tocurrentfile;
@@ -1056,6 +1068,7 @@ namespace Welsano.Gui
                 		Directory.SetCurrentDirectory(tocurrentdir);
 				tocurrentdir = null;
 			 	iso.xisofilename = iso.GameRootFolder = iso.GameName = iso.GameFolder = null;
+			 	iso.xbe = true;
 			}
 		}
 		MyCD.Close();		

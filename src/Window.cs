@@ -242,19 +242,19 @@ namespace GUI
 				table1.Attach (labelID, 0, 1, 0, 1);
 
 				Label labelSpace = new Label ("Space:");
-				table1.Attach (labelSpace, 0, 1, 0, 2);
+				table1.Attach (labelSpace, 0, 1, 1, 2);
 
 				Label labelSlack = new Label ("Slack:");
-				table1.Attach (labelSlack, 0, 1, 0, 3);
+				table1.Attach (labelSlack, 0, 1, 2, 3);
 
 				labelIDresult = new Label ("00000000");
 				table1.Attach (labelIDresult, 1, 2, 0, 1);
 
 				labelSpaceresult = new Label ("nb Space");
-				table1.Attach (labelSpaceresult, 1, 2, 0, 2);
+				table1.Attach (labelSpaceresult, 1, 2, 1, 2);
 
 				labelSlackresult = new Label ("nb Slack");
-				table1.Attach (labelSlackresult, 1, 2, 0, 3);
+				table1.Attach (labelSlackresult, 1, 2, 2, 3);
 
 
 				frame = new Gtk.Frame (" All Titles ");
@@ -268,43 +268,43 @@ namespace GUI
 				table2.Attach (labelTitles, 0, 1, 0, 1);
 
 				Label labelFiles = new Label ("Files:");
-				table2.Attach (labelFiles, 0, 1, 0, 2);
+				table2.Attach (labelFiles, 0, 1, 1, 2);
 
 				Label labelFolders = new Label ("Folders:");
-				table2.Attach (labelFolders, 0, 1, 0, 3);
+				table2.Attach (labelFolders, 0, 1, 2, 3);
 
 				Label labelSize = new Label ("Size:");
-				table2.Attach (labelSize, 0, 1, 0, 4);
+				table2.Attach (labelSize, 0, 1, 3, 4);
 
 				Label labelSpace2 = new Label ("Space:");
-				table2.Attach (labelSpace2, 0, 1, 0, 5);
+				table2.Attach (labelSpace2, 0, 1, 4, 5);
 
 				Label labelSlack2 = new Label ("Slack:");
-				table2.Attach (labelSlack2, 0, 1, 0, 6);
+				table2.Attach (labelSlack2, 0, 1, 5, 6);
 				
 				Label labelFreespace = new Label ("Free Space:");
-				table2.Attach (labelFreespace, 0, 1, 0, 7);
+				table2.Attach (labelFreespace, 0, 1, 6, 7);
 
 				labelAlltitlesResult = new Label ("nbTitles");
 				table2.Attach (labelAlltitlesResult, 1, 2, 0, 1);
 
 				labelAllfilesResult = new Label ("nbFiles");
-				table2.Attach (labelAllfilesResult, 1, 2, 0, 2);
+				table2.Attach (labelAllfilesResult, 1, 2, 1, 2);
 
 				labelAllfoldersResult = new Label ("nbFolders");
-				table2.Attach (labelAllfoldersResult, 1, 2, 0, 3);
+				table2.Attach (labelAllfoldersResult, 1, 2, 2, 3);
 
 				labelAllsizeResult = new Label ("nbSize");
-				table2.Attach (labelAllsizeResult, 1, 2, 0, 4);
+				table2.Attach (labelAllsizeResult, 1, 2, 3, 4);
 
 				labelAllspaceResult = new Label ("nbSpace");
-				table2.Attach (labelAllspaceResult, 1, 2, 0, 5);
+				table2.Attach (labelAllspaceResult, 1, 2, 4, 5);
 
 				labelAllslackResult = new Label ("nbSlack");
-				table2.Attach (labelAllslackResult, 1, 2, 0, 6);
+				table2.Attach (labelAllslackResult, 1, 2, 5, 6);
 				
 				labelAllFreespaceResult = new Label ("nbFreeSpace");
-				table2.Attach (labelAllFreespaceResult, 1, 2, 0, 7);
+				table2.Attach (labelAllFreespaceResult, 1, 2, 6, 7);
 						
 				DLicons = new Gtk.CheckButton ();
 				DLicons.Label = "Download icons";
@@ -580,15 +580,16 @@ namespace GUI
 				pref.XBMCDir = XBMC;
 			}
 			
-			pref.Run();
-			
-			FTPinfo.pass = pref.Password;
-			FTPinfo.user = pref.User;
-			FTPinfo.IP = pref.IP;
-			FTPinfo.dir = pref.Dir;
-			FTPinfo.port = pref.Port;
-			cache = pref.UseCache;
-			XBMC = pref.XBMCDir;
+			if (pref.Run() == (int) ResponseType.Ok)
+			{
+				FTPinfo.pass = pref.Password;
+				FTPinfo.user = pref.User;
+				FTPinfo.IP = pref.IP;
+				FTPinfo.dir = pref.Dir;
+				FTPinfo.port = pref.Port;
+				cache = pref.UseCache;
+				XBMC = pref.XBMCDir;
+			}
 
 			pref.Close();
 			pref = null;
@@ -676,7 +677,7 @@ namespace GUI
 			if (CurrentGame.Count != 0)
 			{
 				DeleteDialog delete = new DeleteDialog(CurrentGame[0].ToString());
-				delete.Run();
+				int response = delete.Run();
 				
 				if (delete.action == 1)
 					deletesave = false;
@@ -687,8 +688,11 @@ namespace GUI
 					
 				delete.Close();
 				delete=null;
-				xboxAction= FtpXbox.delete;
-				FtpToXbox("");
+				if (response == (int) ResponseType.Ok)
+				{
+					xboxAction= FtpXbox.delete;
+					FtpToXbox("");
+				}
 			}
 		}
 
@@ -703,12 +707,15 @@ namespace GUI
 			if (CurrentGame.Count != 0)
 			{
 				RenameDialog rename = new RenameDialog(CurrentGame[0].ToString());
-				rename.Run();
+				int response = rename.Run();
 				string newname = rename.Game;
 				rename.Close();
 				rename=null;
-				xboxAction= FtpXbox.rename;
-				FtpToXbox(newname);
+				if (response == (int) ResponseType.Ok)
+				{
+					xboxAction= FtpXbox.rename;
+					FtpToXbox(newname);
+				}
 			}
 		}
 		

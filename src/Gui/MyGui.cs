@@ -582,8 +582,8 @@ namespace Welsano.Gui
                 ThreadStart ts = new ThreadStart(Ftp_Thread);
  
                 this.ftp_worker = new System.Threading.Thread(ts);
-                ftp_worker.Start();
                 this.main_notify = new ThreadNotify(new ReadyEvent(UpdateSummaryThread));
+                ftp_worker.Start();
             }
         }
 
@@ -743,9 +743,8 @@ namespace Welsano.Gui
                 mydelete.Close();
                 mydelete=null;
 
-                if (response==-5)
+                if ((response==-5) && (ftpToXbox.DeleteGame(CurrentGame,deletesave)))
                 {
-                    ftpToXbox.DeleteGame(CurrentGame,deletesave);
                     AppendText("Game "+CurrentGame[0].ToString()+" deleted");
                     UpdateDeleteInfo();
                 }
@@ -1022,7 +1021,19 @@ namespace Welsano.Gui
                     iso.Nbfiles = 0;
                     iso.totfilesize = 0;
 
-                    iso.getfileiniso();
+                    try
+                    {
+                        iso.getfileiniso();
+                    }
+                    catch(Exception e)
+                    {
+                        System.Console.WriteLine("Exception (in Gladegui::OnToolbarExtractISOClicked): " + e.Message);
+                        popup.Error("Error: Unable to open/read iso file:\n"+iso.ErrMsg+"\n"+ e.Message);
+                        AppendText(iso.ErrMsg+"\n"+e.Message);
+                        iso.xbe=true;
+                        filechooser.Close();
+                        return;
+                    }
 
                     string game=System.IO.Path.GetFileName(filename);
                     game=game.Substring(0,System.IO.Path.GetFileName(filename).LastIndexOf('.'));
@@ -1094,8 +1105,8 @@ namespace Welsano.Gui
 
                 ThreadStart ts = new ThreadStart(Ftp_SaveThread);
                 this.ftp_worker = new System.Threading.Thread(ts);
-                ftp_worker.Start();
                 this.main_notify = new ThreadNotify(new ReadyEvent(UpdateSummaryThread));
+                ftp_worker.Start();
 
             }
             catch(Exception e)
@@ -1150,8 +1161,8 @@ namespace Welsano.Gui
 
                 ThreadStart ts = new ThreadStart(Ftp_BackupThread);
                 this.ftp_worker = new System.Threading.Thread(ts);
-                ftp_worker.Start();
                 this.main_notify = new ThreadNotify(new ReadyEvent(UpdateSummaryThread));
+                ftp_worker.Start();
 
             }
             catch(Exception e)
@@ -1328,7 +1339,7 @@ namespace Welsano.Gui
                 {
                     if (fromxbox)
                     {
-                        ftpToXbox.DeleteSaveGame(id,saveprofil,profil);
+                        if (!ftpToXbox.DeleteSaveGame(id,saveprofil,profil)) return false;
                     }
                     else
                     {

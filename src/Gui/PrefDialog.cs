@@ -120,15 +120,17 @@ public class PrefDialog
 
 	
 	private void Connect_Action (object o, EventArgs args) {
+		dialog.Respond (ResponseType.Ok);
 		dialog.Hide ();
 	}
 	private void Dialog_Cancel (object o, EventArgs args) {
+		dialog.Respond (ResponseType.Cancel);
 		dialog.Hide ();
 	}
 	
 
-	public void Run() {
-		dialog.Run ();
+	public int Run() {
+		return dialog.Run ();
 	}
 
 	

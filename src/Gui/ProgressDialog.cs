@@ -310,9 +310,8 @@ namespace Welsano.Gui {
 	public void Run() {
         ThreadStart workerStart = new ThreadStart (progress_Thread);
 		progress_worker = new Thread (workerStart);
-		progress_worker.Start ();
-
         main_notify = new ThreadNotify(new ReadyEvent(UpdateProgressBarThread));
+		progress_worker.Start ();
 
         dialog.Run ();
     }
@@ -320,6 +319,8 @@ namespace Welsano.Gui {
 	public void Close() {
         try{
             dialog.Hide ();
+            // a cancelled transfer stops here, before its extractor goes
+            progress_worker.Abort ();
             config = null;
             iso = null;
             GameList = null;
