@@ -85,6 +85,10 @@ namespace Welsano.Tests
 				Assert.Equal(3, extract.sendfile);
 				Assert.Equal(Intro.Length + Readme.Length + Xbe.Length, extract.Batchsendsizefile);
 				Assert.True(events > 3);
+
+				// a file that is no image is not taken for an empty one
+				string notes = work.File("notes.iso", new byte[0x20000]);
+				Assert.Throws<IOException>(delegate { extract.DoBackgroundWork(notes, target, "Notes", null, 0, null, null, null); });
 			}
 		}
 	}

@@ -93,7 +93,7 @@ namespace Welsano.Xiso
 		  		if (!(headerdata.Equals(HEADERDATA))) {
 		  			System.Console.WriteLine("Error file doesnt appear to be a xbox iso image");
 		  			xisoReader.Close();
-		  			return;
+		  			throw new IOException("Error file doesnt appear to be a xbox iso image");
 		  		}
 				byte[] tmpsector = new byte[4];
 				bytesRead = xisoReader.BaseStream.Read(tmpsector, 0, 4);  			
@@ -110,7 +110,7 @@ namespace Welsano.Xiso
 		  		if (!(headerdata.Equals(HEADERDATA))) {
 		  			System.Console.WriteLine("Error possible corruption?");
 		  			xisoReader.Close();
-     				return;
+     				throw new IOException("Error possible corruption?");
   				}            
    				buffer = null;
    				headerdata = null;
