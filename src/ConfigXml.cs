@@ -210,7 +210,7 @@ public void GetFtpConfigForXboxNamed(string xboxname)
  }
   
   public string[] GetFreeSpace(string xboxname) {
-    string[] freespace=null; ArrayList tmpfreespace=new ArrayList();
+    ArrayList tmpfreespace=new ArrayList();
     XmlNodeList xbox = xmldoc.GetElementsByTagName("Connection");
     XmlNode child = xbox[0].FirstChild;
     for (int i = 0; i < xbox[0].ChildNodes.Count; i++) {
@@ -228,7 +228,7 @@ public void GetFtpConfigForXboxNamed(string xboxname)
       Console.WriteLine();
       child = child.NextSibling;
     }
-    if(tmpfreespace.Count > 0) { return freespace = (string[]) tmpfreespace.ToArray(typeof(string)); }
+    if(tmpfreespace.Count > 0) { return (string[]) tmpfreespace.ToArray(typeof(string)); }
     return null;
 	}
   

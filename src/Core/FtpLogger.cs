@@ -19,14 +19,12 @@ namespace Welsano.Core {
 			}
 			
 			public string logIt() {
-				string ret = FromASCIIByteArray(memStream.ToArray());
-				return ret;
+				return FromASCIIByteArray(memStream.ToArray());
 			}
 
 			public string FromASCIIByteArray(Byte[] characters) {
 			    ASCIIEncoding encoding = new ASCIIEncoding();
-			    String constructedString = encoding.GetString(characters);
-			    return (constructedString);
+			    return encoding.GetString(characters);
 			} 
 	
 			public void Close() {

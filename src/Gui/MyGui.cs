@@ -1409,8 +1409,7 @@ namespace Welsano.Gui
                 
                 ImageMenuItem editgame3 = new ImageMenuItem("Edit", ag);
                 pix = new Gdk.Pixbuf(null,"edit.png");
-                Gtk.Image img = new Gtk.Image (pix);
-                editgame3.Image = img;
+                editgame3.Image = new Gtk.Image (pix);
                 editgame3.Activated += new EventHandler(OnToolbarRenameClicked);
                 menu.Append (editgame3);
 
@@ -1472,8 +1471,7 @@ namespace Welsano.Gui
         {
             try
             {
-                Gdk.Pixbuf image = new Gdk.Pixbuf (filename);
-                return image;
+                return new Gdk.Pixbuf (filename);
             }
             catch(GLib.GException e)
             {

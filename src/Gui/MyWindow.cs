@@ -1210,8 +1210,7 @@ namespace Welsano.Gui
 
 	[GLib.ConnectBefore]
         public void OnTreeviewButtonPressEvent (object o, ButtonPressEventArgs args) {
-		ButtonPressEventArgs a = (ButtonPressEventArgs) args;
-		Gdk.EventButton eb = a.Event;
+		Gdk.EventButton eb = args.Event;
 		Console.WriteLine("Button click");
 		switch (eb.Button) {
 		  case 3:
@@ -1266,8 +1265,7 @@ namespace Welsano.Gui
 
 	[GLib.ConnectBefore]
         public void OnTreeviewUploadISOButtonPressEvent (object o, ButtonPressEventArgs args) {
-		ButtonPressEventArgs a = (ButtonPressEventArgs) args;
-		Gdk.EventButton eb = a.Event;
+		Gdk.EventButton eb = args.Event;
 		Console.WriteLine("Button click");
 		switch (eb.Button) {
 		  case 3:
@@ -1544,8 +1542,7 @@ namespace Welsano.Gui
 	
 	[GLib.ConnectBefore]
     	private void OnLabelButtonPressEvent (object o, ButtonPressEventArgs args) {
-		ButtonPressEventArgs a = (ButtonPressEventArgs) args;
-		Gdk.EventButton eb = a.Event;
+		Gdk.EventButton eb = args.Event;
 		Console.WriteLine("Button OnLabelButtonPressEvent click!");
 		switch (eb.Button) {
 		  case 3:

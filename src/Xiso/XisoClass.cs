@@ -585,8 +585,7 @@ namespace Xiso
 
 			bufferoff = new byte[2]; 
 			inputStream.Read(bufferoff,0,bufferoff.Length);
-			int igameregion = bufferoff[1]<<8 | bufferoff[0];
-			GameRegion = igameregion;
+			GameRegion = bufferoff[1]<<8 | bufferoff[0];
 			// free memory
 			bufferoff= null;	
 			inputStream.Close();
