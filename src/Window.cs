@@ -735,7 +735,7 @@ namespace GUI
 				int result = fs.Run ();
 				fs.Hide ();     // Hide the Dialog immediately to prevent the user
 				                // clicking OK again during the file write
-				if (result==-5)   /* -5=OK, -6=Cancel */
+				if (result==(int) ResponseType.Ok)
         			{
  	               			Console.WriteLine (fs.Filename);
                     			ExportToHTML(fs.Filename);
@@ -756,7 +756,7 @@ namespace GUI
 			int result = fs.Run ();
 			fs.Hide ();     // Hide the Dialog immediately to prevent the user
 			                // clicking OK again during the file write
-			if (result == -5)   /* -5=OK, -6=Cancel */
+			if (result == (int) ResponseType.Ok)
     			{
 				xisofilename = fs.Filename;		
 				Xiso.XisoClass xiso = new Xiso.XisoClass();
@@ -814,14 +814,14 @@ namespace GUI
 			int result = fs.Run ();
 			fs.Hide ();     // Hide the Dialog immediately to prevent the user
 			                // clicking OK again during the file write
-			if (result==-5)   /* -5=OK, -6=Cancel */
+			if (result==(int) ResponseType.Ok)
     			{
     				FileSelection destdir = new FileSelection ("Choose a Destination Directory.");
     				destdir.SelectionEntry.Text = System.IO.Path.GetDirectoryName(fs.Filename);
 				int result2 = destdir.Run ();
 				destdir.Hide ();     // Hide the Dialog immediately to prevent the user
 				                // clicking OK again during the file write
-				if (result2==-5)   /* -5=OK, -6=Cancel */
+				if (result2==(int) ResponseType.Ok)
 				{
 					Xiso.XisoClass isoex = new Xiso.XisoClass();
 					isoex.hdd =true;

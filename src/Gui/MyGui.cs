@@ -446,7 +446,7 @@ namespace Welsano.Gui
         public void OnToolbarPrefClicked()
         {
             PrefGladeDialog pref = new PrefGladeDialog();
-            if (pref.Run()== -5)
+            if (pref.Run()== (int) ResponseType.Ok)
             {
                 this.config=pref.config;
                 config.SetDefaultToActive();
@@ -743,7 +743,7 @@ namespace Welsano.Gui
                 mydelete.Close();
                 mydelete=null;
 
-                if ((response==-5) && (ftpToXbox.DeleteGame(CurrentGame,deletesave)))
+                if ((response==(int) ResponseType.Ok) && (ftpToXbox.DeleteGame(CurrentGame,deletesave)))
                 {
                     AppendText("Game "+CurrentGame[0].ToString()+" deleted");
                     UpdateDeleteInfo();
@@ -770,7 +770,7 @@ namespace Welsano.Gui
                 dialog.Close();
                 dialog=null;
 
-                if ((response==-5) && (ftpToXbox.RenameGame(CurrentGame,gamename)))
+                if ((response==(int) ResponseType.Ok) && (ftpToXbox.RenameGame(CurrentGame,gamename)))
                 {
                     AppendText("Game "+CurrentGame[0].ToString()+" rename to "+gamename);
                 }

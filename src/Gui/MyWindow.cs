@@ -703,7 +703,7 @@ namespace Welsano.Gui
 	///////////////////////////////////////////////////////////////////////////
 	public void OnToolbarPrefClicked () {
 		PrefGladeDialog MyPrefGlade = new PrefGladeDialog ();
-        	if (-5 == MyPrefGlade.Run()) {
+        	if ((int) ResponseType.Ok == MyPrefGlade.Run()) {
             		config = MyPrefGlade.config;
 			config.SetDefaultToActive();
 			int ac = config.GetIndexActive();
@@ -880,7 +880,7 @@ namespace Welsano.Gui
 		if (MyDD.action == 3) {deletesave = true;}
 		MyDD.Close();
             	MyDD = null;
-           	if (response == -5 && ftpToXbox.DeleteGame(CurrentGame, deletesave)){
+           	if (response == (int) ResponseType.Ok && ftpToXbox.DeleteGame(CurrentGame, deletesave)){
 			AppendText("Game " +CurrentGame[0].ToString() + " deleted");
 			UpdateDeleteInfo(CurrentGame[0].ToString()); }
 	    }
@@ -897,7 +897,7 @@ namespace Welsano.Gui
 		Console.WriteLine("New name: "+newname);
 		MyRG.Close();
             	MyRG = null;
-           	if (response == -5) {
+           	if (response == (int) ResponseType.Ok) {
 			if (ftpToXbox.RenameGame(CurrentGame, newname))
 			AppendText("Game " +CurrentGame[0].ToString() + " rename to " +newname);
 			} 
