@@ -424,17 +424,17 @@ namespace GUI
 				myfixed.Put (labelR3, 230, 15);
 
 				// Frame Two
-				Label gamedir = new Label ();
-				gamedir.Text = "Main Folder:";
-				myfixed.Put (gamedir, 20, 50);
+				Label labelxboxdir = new Label ();
+				labelxboxdir.Text = "Main Folder:";
+				myfixed.Put (labelxboxdir, 20, 50);
 				
 				Entryxboxdir = new Entry();
 				Entryxboxdir.Text="xboxdir";
 				myfixed.Put (Entryxboxdir, 90, 50);
 
-				Label xboxdir = new Label ();
-				xboxdir.Text = "Game Folder:";
-				myfixed.Put (xboxdir, 20, 90);
+				Label labelgamedir = new Label ();
+				labelgamedir.Text = "Game Folder:";
+				myfixed.Put (labelgamedir, 20, 90);
 				
 				Entrygamedir = new Entry();
 				Entrygamedir.Text="gamedir";
@@ -1368,8 +1368,8 @@ namespace GUI
 						
 						// Print Disk Used/Free
 						client.Site("FREEROOTSPACEENABLE");
-						string[] orli = client.Dir("/",true);
-						foreach (string tmp in orli)
+						string[] drives = client.Dir("/",true);
+						foreach (string tmp in drives)
 						{
 							string[] tabsizespace = tmp.Split(new Char[] {' '});
 							if (  tabsizespace[24].Equals(FTPinfo.dir.Substring(0,2)) )

@@ -8,7 +8,7 @@ namespace Welsano.Gui
       private FileChooserDialog chooser;
       private Gtk.Window mainwindow;
       private string Name;
-      public CheckButton xisoconpatCheckBox;
+      public CheckButton xisocompatCheckBox;
       
       public MyChooserDialog(Gtk.Window gtkwindow)
 	{
@@ -42,8 +42,8 @@ namespace Welsano.Gui
 			
 			chooser.AddFilter (filter1);
 			
-			xisoconpatCheckBox = new Gtk.CheckButton("XISO <= v1.10 support");
-			chooser.ExtraWidget = xisoconpatCheckBox;
+			xisocompatCheckBox = new Gtk.CheckButton("XISO <= v1.10 support");
+			chooser.ExtraWidget = xisocompatCheckBox;
 			
 			Gtk.ResponseType response = (Gtk.ResponseType) chooser.Run ();
 			if (response == Gtk.ResponseType.Ok)

@@ -827,7 +827,7 @@ namespace Welsano.Gui
                 {
 
                     iso.xisofilename = filechooser.FileName;
-                    iso.xisocompat=filechooser.xisoconpatCheckBox.Active;
+                    iso.xisocompat=filechooser.xisocompatCheckBox.Active;
 
                     filechooser.Hide();
 
@@ -1012,7 +1012,7 @@ namespace Welsano.Gui
                 {
                     System.Console.WriteLine("File : ["+filename+"] Dir: ["+dirname+"]");
 
-                    iso.xisocompat=filechooser.xisoconpatCheckBox.Active;
+                    iso.xisocompat=filechooser.xisocompatCheckBox.Active;
                     iso.xisofilename = filename;
                     iso.GameRootFolder = dirname;
                     iso.xbe = false;

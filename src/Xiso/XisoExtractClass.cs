@@ -241,16 +241,16 @@ namespace Welsano.Xiso
   			output = new FileStream(cur.fname, FileMode.Create);
  
   			BinaryWriter writer = new BinaryWriter(output);
-    			int read = 4*1024;
-   			byte[] blok = new byte[read];
+    			int blocksize = 4*1024;
+   			byte[] blok = new byte[blocksize];
 
   			long left = cur.size;
   			sendsize = 0;
   			try {
 	  			while (left > 0) {
-	   				if (left > read) {
-	    					left -= read;
-	    					sendsize = sendsize+read;
+	   				if (left > blocksize) {
+	    					left -= blocksize;
+	    					sendsize = sendsize+blocksize;
 		    			xisoReader.BaseStream.Read(blok, 0, blok.Length);
 						writer.Write(blok);
 						Updated();
@@ -280,8 +280,8 @@ namespace Welsano.Xiso
 			long cpos = xisoReader.BaseStream.Position;
 			byte[] tempor = new byte[6];
 			xisoReader.BaseStream.Read(tempor, 0, tempor.Length);
-			ulong foo = (uint)(tempor[5] << 8) |(uint)(tempor[4] << 0) | (uint)(tempor[3] << 24) |(uint)(tempor[2] << 16) |(uint)(tempor[1] << 8) |(uint)(tempor[0] << 0);
-			if (foo == uint.MaxValue) {
+			ulong nextword = (uint)(tempor[5] << 8) |(uint)(tempor[4] << 0) | (uint)(tempor[3] << 24) |(uint)(tempor[2] << 16) |(uint)(tempor[1] << 8) |(uint)(tempor[0] << 0);
+			if (nextword == uint.MaxValue) {
 				double diff = cpos - dtable * 2048;
 				cur.rtable = (int)Math.Ceiling((diff / 4.0) / 512.0) * 512;
 			}
@@ -412,14 +412,14 @@ namespace Welsano.Xiso
 		{
 			xisoReader.BaseStream.Seek(cur.sector*0x800, SeekOrigin.Begin);
 
-			int read = 4*1024;
-			byte[] blok = new byte[read];
+			int blocksize = 4*1024;
+			byte[] blok = new byte[blocksize];
 			
 			long left = cur.size;
 			while (left > 0) {
-				if (left > read) {
-					left -= read;
-					sendsize = sendsize+read;
+				if (left > blocksize) {
+					left -= blocksize;
+					sendsize = sendsize+blocksize;
 					xisoReader.BaseStream.Read(blok, 0, blok.Length);
 					stream.Write(blok, 0, blok.Length);
 					Updated();

@@ -182,9 +182,9 @@ namespace Welsano.Xiso
             Console.WriteLine("current cpos [{0}]", cpos);
             byte[] tempor = new byte[6];
             sizeread = xisoReader.BaseStream.Read (tempor, 0, tempor.Length);
-            ulong foo = (uint)(tempor[5] << 8) |(uint)(tempor[4] << 0) | (uint)(tempor[3] << 24) |(uint)(tempor[2] << 16) |(uint)(tempor[1] << 8) |(uint)(tempor[0] << 0);
+            ulong nextword = (uint)(tempor[5] << 8) |(uint)(tempor[4] << 0) | (uint)(tempor[3] << 24) |(uint)(tempor[2] << 16) |(uint)(tempor[1] << 8) |(uint)(tempor[0] << 0);
 
-            if( foo == uint.MaxValue)
+            if( nextword == uint.MaxValue)
             {
                // round up to next 512 byte aligned pos to nicely compute the offset
                double diff = cpos - dtable * 2048;
@@ -227,12 +227,12 @@ namespace Welsano.Xiso
 	//*******************************************************************************************
 	void ParseXBE(dirent cur)
 	{
-		long foo;
+		long title_id_value;
 		long start;
 		xisoReader.BaseStream.Seek(cur.sector*2048,System.IO.SeekOrigin.Begin);
 		
-		int buffer = 4096;
-		byte[] chunk = new byte[buffer];
+		int chunksize = 4096;
+		byte[] chunk = new byte[chunksize];
 		
 		int ourbread = (int)cur.size;
 		
@@ -240,9 +240,9 @@ namespace Welsano.Xiso
 		
 		while(ourbread > 0)
 		{
-			if(ourbread > buffer)
+			if(ourbread > chunksize)
 			{
-				  ourbread -= buffer;
+				  ourbread -= chunksize;
 				  xisoReader.BaseStream.Read(chunk,0, chunk.Length);
 				  buf.Write(chunk,0, chunk.Length);
 			} else {
@@ -269,15 +269,15 @@ namespace Welsano.Xiso
         buf.Read(TitleID_word,0, TitleID_word.Length);
         
         
-        foo = ((long)TitleID_word[3] << 24) |((long)TitleID_word[2] << 16) |(long)(TitleID_word[1] << 8) |(long)(TitleID_word[0] << 0);
+        title_id_value = ((long)TitleID_word[3] << 24) |((long)TitleID_word[2] << 16) |(long)(TitleID_word[1] << 8) |(long)(TitleID_word[0] << 0);
 		// this will put the Title ID in Hex form
-		Title_ID = String.Format("{0:x}",foo);
+		Title_ID = String.Format("{0:x}",title_id_value);
 		
 		//See if the string has a length of 7 in case we havs a 6 digit title id (001100000) with leading zero
 		if (Title_ID.Length != 8)
 			Title_ID = "0"+Title_ID;
 		
-		Console.WriteLine ("Title ID: ["+foo+"] In Hex: ["+Title_ID+"]");
+		Console.WriteLine ("Title ID: ["+title_id_value+"] In Hex: ["+Title_ID+"]");
 	
 		//Game name
     	buf.Seek(start,System.IO.SeekOrigin.Begin);
@@ -286,30 +286,30 @@ namespace Welsano.Xiso
 		byte[]game_name_text = new byte[80];		
         buf.Read(game_name_text,0, game_name_text.Length);
 		
-		Encoding u8 = System.Text.Encoding.Unicode;
+		Encoding unicode = System.Text.Encoding.Unicode;
 		Encoding a = System.Text.Encoding.ASCII;
 	
-		string unicodeString = u8.GetString(game_name_text);
+		string unicodeString = unicode.GetString(game_name_text);
 		
-		byte[] unicode_bytes = u8.GetBytes(unicodeString);
-		byte[] a_bytes = Encoding.Convert(u8, a, unicode_bytes);
+		byte[] unicode_bytes = unicode.GetBytes(unicodeString);
+		byte[] a_bytes = Encoding.Convert(unicode, a, unicode_bytes);
 		
 		char[] a_chars = new char[a.GetCharCount(a_bytes,0,a_bytes.Length)];
 		a.GetChars(a_bytes,0,a_bytes.Length, a_chars, 0);
 		
-		char[] bad_chars = new char[a.GetCharCount(a_bytes,0,a_bytes.Length)];
+		char[] good_chars = new char[a.GetCharCount(a_bytes,0,a_bytes.Length)];
 		
 		for (int x=0; x < a_chars.Length; x++ )
 		{
 			if(!char.IsPunctuation(a_chars[x]))
-	 			bad_chars[x] = a_chars[x];
+	 			good_chars[x] = a_chars[x];
 			else 
-				bad_chars[x] = ' ';
+				good_chars[x] = ' ';
 			Console.WriteLine(char.IsPunctuation(a_chars[x])+"[" + a_chars[x] + "]");
 		}
 		
 		GameName = new string(a_chars).TrimEnd('\0');
-		GameFolder = new string(bad_chars).TrimEnd('\0');
+		GameFolder = new string(good_chars).TrimEnd('\0');
 		
 		Console.WriteLine("Game Name: ["+GameName+"]");
 		
@@ -324,12 +324,12 @@ namespace Welsano.Xiso
 		Console.WriteLine("Game Region: ["+GameRegion+"]");
 		
 	      
-		u8 = null;
+		unicode = null;
 		a = null;
 		unicodeString = null;
 		start_buffer = null;
 		a_bytes = unicode_bytes = null;
-		bad_chars = null;
+		good_chars = null;
 		a_chars = null;
 		
 		
